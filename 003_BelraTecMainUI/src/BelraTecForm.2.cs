@@ -53,6 +53,11 @@ namespace BelraTec.MainUI
 
                 if (!PythonEngine.IsInitialized)
                 {
+                    // pythonnet finds the Python library from PYTHONNET_PYDLL, else by this name.
+                    if (string.IsNullOrEmpty(Runtime.PythonDLL))
+                    {
+                        Runtime.PythonDLL = "libpython3.11.so.1.0";
+                    }
                     PythonEngine.Initialize();
                 }
 
@@ -78,10 +83,20 @@ namespace BelraTec.MainUI
                 if (PythonEngine.IsInitialized)
                 {
                     LogInfoEntry("BelraTec::InitPython: loading WinAppInitImport module");
-                    m_pyAppInitModule = PythonEngine.ImportModule("WinAppInitImport");
+                    using (Py.GIL())
+                    {
+                        // The engine's Python files are installed next to the executable.
+                        using (PyObject sysModule = Py.Import("sys"))
+                        using (PyObject sysPath = sysModule.GetAttr("path"))
+                        using (PyString appFolder = new PyString(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)))
+                        {
+                            sysPath.InvokeMethod("insert", new PyInt(0), appFolder).Dispose();
+                        }
+                        m_pyAppInitModule = Py.Import("WinAppInitImport");
+                    }
                     // BeginAllowThreads releases the interpreter lock held by this thread so the
                     // engine's own threads can run. Each PyBoxInvoke takes the lock back with
-                    // AcquireLock, and ShutdownPython returns this saved state through
+                    // Py.GIL, and ShutdownPython returns this saved state through
                     // EndAllowThreads.
                     m_pyBeginAllowThreadState = PythonEngine.BeginAllowThreads();
                     BoxPyMethods.BoxPyModule = m_pyAppInitModule;
@@ -145,7 +160,10 @@ namespace BelraTec.MainUI
                     if (m_pyAppInitModule != null)
                     {
                         LogInfoEntry("ShutdownPython: Dispose WinAppInit Module");
-                        m_pyAppInitModule.Dispose();
+                        using (Py.GIL())
+                        {
+                            m_pyAppInitModule.Dispose();
+                        }
                         m_pyAppInitModule = null;
                     }
 
@@ -271,11 +289,11 @@ namespace BelraTec.MainUI
         /// <returns>
         /// Returns a JSON object.
         /// </returns>
-        private JContainer PyBoxInvoke(string pyFuncName, PyObject[] @params)
+        private JContainer PyBoxInvoke(string pyFuncName, params PyObject[] @params)
         {
             JContainer jResult = null;
             IntPtr pPyObject = IntPtr.Zero;
-            IntPtr pGilState = IntPtr.Zero;
+            Py.GILState pGilState = null;
             try
             {
                 if (PythonEngine.IsInitialized && m_pyAppInitModule != null)
@@ -285,7 +303,7 @@ namespace BelraTec.MainUI
                     // The lock must be held before any Python object is touched, including
                     // building the argument tuple. The finally block releases it even when the
                     // call throws.
-                    pGilState = PythonEngine.AcquireLock();
+                    pGilState = Py.GIL();
 
                     using (PyTuple @param = new PyTuple(@params))
                     {
@@ -328,9 +346,9 @@ namespace BelraTec.MainUI
             }
             finally
             {
-                if (pGilState != IntPtr.Zero)
+                if (pGilState != null)
                 {
-                    PythonEngine.ReleaseLock(pGilState);
+                    pGilState.Dispose();
                 }
             }
 

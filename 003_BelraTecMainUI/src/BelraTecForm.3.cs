@@ -175,7 +175,7 @@ namespace BelraTec.MainUI
         /// </summary>
         private void PyBoxInitialize(String app_name)
         {
-            System.IntPtr gstate = System.IntPtr.Zero;
+            Py.GILState gstate = null;
 
             try
             {
@@ -244,10 +244,10 @@ namespace BelraTec.MainUI
                     // The lock is taken only after the registry and certificate work, so that work
                     // runs without holding it. Every Python object below is created, called and
                     // disposed while it is held.
-                    gstate = PythonEngine.AcquireLock();
+                    gstate = Py.GIL();
 
                     using (PyString appname = new PyString(app_name))
-                    using (PyLong bResetOnFirstSync = new PyLong(reset_on_first_sync))
+                    using (PyInt bResetOnFirstSync = new PyInt(reset_on_first_sync))
                     using (PyString rootCADerData = new PyString(rootCADerString))
                     using (PyTuple initargs = new PyTuple( new PyObject[] { appname , 
                         PyObject.FromManagedObject(_pyGetOSSpecificsCallback),
@@ -310,8 +310,8 @@ namespace BelraTec.MainUI
             }
             finally
             {
-                if (gstate != System.IntPtr.Zero)
-                    PythonEngine.ReleaseLock(gstate);
+                if (gstate != null)
+                    gstate.Dispose();
             }
         }
 
@@ -467,7 +467,7 @@ namespace BelraTec.MainUI
         {
             JContainer uContainer = null;
             
-            System.IntPtr gstate = System.IntPtr.Zero;
+            Py.GILState gstate = null;
 
             try
             {
@@ -476,7 +476,7 @@ namespace BelraTec.MainUI
                     LogInfoEntry("BelraTecForm::PyBoxLogin: python initialized. Call invoke method into python script.");
                    
                     
-                    gstate = PythonEngine.AcquireLock();
+                    gstate = Py.GIL();
 
                     using (PyString email = new PyString(login))
                     using (PyString pass = new PyString(password))
@@ -516,8 +516,8 @@ namespace BelraTec.MainUI
             }
             finally
             {
-                if (gstate != System.IntPtr.Zero)
-                    PythonEngine.ReleaseLock(gstate);
+                if (gstate != null)
+                    gstate.Dispose();
             }
 
             return uContainer;
@@ -531,7 +531,7 @@ namespace BelraTec.MainUI
         {
             LogInfoEntry("BelraTecForm::PyBoxSetSyncSettings().");
 
-            System.IntPtr gstate = System.IntPtr.Zero;
+            Py.GILState gstate = null;
 
             try
             {
@@ -539,7 +539,7 @@ namespace BelraTec.MainUI
                 {
                     // we are in the main thread, get the lock to install a thread state,
                     // so we can execute the python methods.
-                    gstate = PythonEngine.AcquireLock();
+                    gstate = Py.GIL();
                     
 
                     using (PyDict pysettings = new PyDict())
@@ -597,9 +597,9 @@ namespace BelraTec.MainUI
             }
             finally
             {
-                if (gstate != System.IntPtr.Zero)
+                if (gstate != null)
                 {
-                    PythonEngine.ReleaseLock(gstate);
+                    gstate.Dispose();
 
                     // Logged only when the lock was taken, i.e. when the engine call was
                     // attempted.
@@ -614,7 +614,7 @@ namespace BelraTec.MainUI
         /// </summary>
         private JContainer PyBoxSetLegacyUser(string login, string auth_token, string root_folder_path, Dictionary<string, string> user_settings)
         {
-            System.IntPtr gstate = System.IntPtr.Zero;
+            Py.GILState gstate = null;
 
             JContainer uContainer = null;
 
@@ -623,6 +623,8 @@ namespace BelraTec.MainUI
                 if (PythonEngine.IsInitialized && (m_pyAppInitModule != null))
                 {
                     LogInfoEntry("BelraTecForm::PyBoxSetLegacyUser().");
+
+                    gstate = Py.GIL();
 
                     using (PyString login1 = new PyString(login))
                     using (PyString authToken = new PyString(auth_token))
@@ -637,7 +639,6 @@ namespace BelraTec.MainUI
 
                         using (PyTuple loginargs = new PyTuple(new PyObject[] { login1, authToken, rootFolderPath, userSettings }))
                         {
-                            gstate = PythonEngine.AcquireLock();
 
                             using (PyObject ret = m_pyAppInitModule.InvokeMethod("SetLegacyUser", loginargs))
                             {
@@ -685,9 +686,9 @@ namespace BelraTec.MainUI
             }
             finally
             {
-                if (gstate != System.IntPtr.Zero)
+                if (gstate != null)
                 {
-                    PythonEngine.ReleaseLock(gstate);
+                    gstate.Dispose();
                 }
             }
 
@@ -701,7 +702,11 @@ namespace BelraTec.MainUI
         /// </summary>
         private string PyBoxGetCurrentUserServiceSetting(string settingName)
         {
-            JContainer retVal = PyBoxInvoke("GetCurrentUserServiceSetting", new PyString(settingName));
+            JContainer retVal;
+            using (Py.GIL())
+            {
+                retVal = PyBoxInvoke("GetCurrentUserServiceSetting", new PyString(settingName));
+            }
             LogDebugEntry(string.Format("GetCurrentUserServiceSetting returned: {0}",
                     retVal));
 

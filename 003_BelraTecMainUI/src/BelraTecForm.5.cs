@@ -221,7 +221,11 @@ namespace BelraTec.MainUI
                 SyncProgressBar.MarqueeAnimationSpeed = 10;
 
                 //Stop the syncing process
-                JContainer result = PyBoxInvoke("StopSync", waitUntilStopped ? new PyInt(1) : new PyInt(0));
+                JContainer result;
+                using (Py.GIL())
+                {
+                    result = PyBoxInvoke("StopSync", waitUntilStopped ? new PyInt(1) : new PyInt(0));
+                }
                 string status = (string)GetValueFromJSONContainer(result, "status");
                 if (status == "success")
                 {
@@ -482,7 +486,7 @@ namespace BelraTec.MainUI
             {
                 LogAndReportException(ex, "BelraTecForm::SetRootSyncFolderLocation_Click: ", "Unable to change Root Folder location.");
                 ShowMessageBox(string.Format(MessageStr.SYNC_IS_UNABLE_TO_MOVE_MY_BOX, s_strBelraTecAppName),
-                    s_strBelraTecAppName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    s_strBelraTecAppName, MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
 
             }
         }
@@ -835,7 +839,11 @@ namespace BelraTec.MainUI
 
             try
             {
-                JContainer result = PyBoxInvoke("CheckNewRootSyncFolderPath", new PyString(newPath));
+                JContainer result;
+                using (Py.GIL())
+                {
+                    result = PyBoxInvoke("CheckNewRootSyncFolderPath", new PyString(newPath));
+                }
                 string status = (string)GetValueFromJSONContainer(result, "status");
                 if (status == "success")
                 {

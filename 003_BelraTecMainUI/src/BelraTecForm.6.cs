@@ -20,7 +20,6 @@ using Newtonsoft.Json.Linq;
 
 
 using BelraTec.GalsaZo;
-using BelraTec.Log;
 using BelraTec.MainUI.Properties;
 using BelraTec;
 using Microsoft.Win32;
@@ -569,7 +568,7 @@ namespace BelraTec.MainUI
                 if (_failedFileCallback == null)
                     _failedFileCallback = OnFailedFile;
 
-                IntPtr pyLock = IntPtr.Zero;
+                Py.GILState pyLock = null;
 
                 try
                 {
@@ -582,7 +581,7 @@ namespace BelraTec.MainUI
                         // The Python lock must be held before any Python object is created or
                         // called. It is released in the finally block only if it was actually
                         // taken.
-                        pyLock = PythonEngine.AcquireLock();
+                        pyLock = Py.GIL();
 
                         string callback_args = "";
 
@@ -627,9 +626,9 @@ namespace BelraTec.MainUI
                 }
                 finally
                 {
-                    if (pyLock != IntPtr.Zero)
+                    if (pyLock != null)
                     {
-                        PythonEngine.ReleaseLock(pyLock);
+                        pyLock.Dispose();
                     }
                 }
 
@@ -1019,8 +1018,5 @@ namespace BelraTec.MainUI
         }
 
         #endregion
-
-        delegate DialogResult ShowMessageDelegate(string message, string title, MessageBoxButtons buttons, MessageBoxIcon icon, MessageBoxDefaultButton defaultButton);
-
     }
 }

@@ -9,7 +9,6 @@ using System.IO;
 using System.Diagnostics; 
 using System.ComponentModel;
 using BelraTec.GalsaZo;
-using BelraTec.SyncEngineProxy;
 
 namespace BelraTec.MainUI
 {
@@ -175,27 +174,24 @@ namespace BelraTec.MainUI
                     // call and its error messages therefore also run on the UI thread.
                     RunDelegate lockFileFormDelegate = delegate()
                         {
-                            LockFile lockForm = new LockFile();
-
-                            lockForm.LockFilePath = rec.FilePath;
+                            // Without a lock manager the dialog only collects the choices;
+                            // the file is locked here.
+                            LockFileForm lockForm = new LockFileForm();
+                            lockForm.Initialize(null, rec.FilePath, false, 0);
 
                             if (lockForm.ShowDialog() == DialogResult.OK)
                             {
                                 // Now Lock the file
                                 // Note: Locking a file could take a while
                                 // Call using synchronizer thread
-                                bool isDownloadable = lockForm.CheckAllowDownload;
-                                DateTime expireOn = lockForm.ExpiresOnDateTimePicker.Value;
-                                // The expiry keeps the date from the picker and takes the hour and
-                                // minute from the form. Seconds are forced to 59, so a choice of
-                                // 17:30 on a day expires at 17:30:59 of that day.
-                                expireOn = new DateTime(expireOn.Year, expireOn.Month, expireOn.Day,
-                                    lockForm.TimeExpireHour, lockForm.TimeExpireMinute, 59);
+                                bool isDownloadable = !lockForm.PreventDownload;
+                                // The lock lasts this many seconds; 0 means it does not expire.
+                                long duration = lockForm.Duration;
 
                                 try
                                 {
                                     // Async call but do not wait.  We'll update dirty status in pybox layer.
-                                    _fileLockManager.BoxLockFile(rec.FilePath, isDownloadable, expireOn);
+                                    _fileLockManager.BoxLockFile(rec.FilePath, !isDownloadable, duration);
                                 }
                                 catch (BoxPyMethodFailedEx ex)
                                 {
@@ -267,7 +263,7 @@ namespace BelraTec.MainUI
                     // Get current lock info
                     bool isLocked;
                     bool isDownloadable;
-                    string lockOwnerID;
+                    int lockOwnerID;
                     string lockOwnerName;
                     DateTime lockedOn;
                     DateTime expireOn;
@@ -280,22 +276,20 @@ namespace BelraTec.MainUI
                     {
                         RunDelegate showLockFileFormDelegate = delegate()
                             {
-                                LockFile lockForm = new LockFile();
-                                lockForm.SetLockProperties(isDownloadable, lockOwnerID, lockOwnerName, lockedOn, expireOn);
-                                lockForm.LockFilePath = rec.FilePath;
+                                // The dialog opens with the lock's current settings: the
+                                // seconds left until it expires, 0 when it does not expire.
+                                LockFileForm lockForm = new LockFileForm();
+                                lockForm.Initialize(null, rec.FilePath, !isDownloadable,
+                                    expireOn > DateTime.Now ? (long)(expireOn - DateTime.Now).TotalSeconds : 0);
                                 if (lockForm.ShowDialog() == DialogResult.OK)
                                 {
                                     // User asked us to update existing lock
-                                    bool allowDownload = lockForm.CheckAllowDownload;
-                                    DateTime newExpireOn = lockForm.ExpiresOnDateTimePicker.Value;
-                                    // This uses the same expiry rule as a new lock, with seconds
-                                    // fixed at 59.
-                                    newExpireOn = new DateTime(newExpireOn.Year, newExpireOn.Month, newExpireOn.Day,
-                                        lockForm.TimeExpireHour, lockForm.TimeExpireMinute, 59);
+                                    bool allowDownload = !lockForm.PreventDownload;
+                                    long newDuration = lockForm.Duration;
 
                                     // The async operation will send msg to BoxApp, which will update box
                                     // and recall getlockinfo for new lock status to update
-                                    _fileLockManager.BoxLockFile(rec.FilePath, allowDownload, newExpireOn);
+                                    _fileLockManager.BoxLockFile(rec.FilePath, !allowDownload, newDuration);
                                 }
                             };
 

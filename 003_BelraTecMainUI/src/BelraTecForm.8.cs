@@ -4,22 +4,16 @@ using System.Management;
 using System.Net.NetworkInformation;
 using System.Reflection;
 using System.Windows.Forms;
-using RalleLinEngine;
 using Microsoft.Win32;
 using Timer = System.Windows.Forms.Timer;
 using System.Collections.Generic;
 using System.Threading;
-using TallaNia;
 using AppLimit.NetSparkle;
-using BelraTec.IPC;
-using BelraTec.Statistics;
-using BelraTec.Helpers;
 using Python.Runtime;
 using Newtonsoft.Json;
 
 namespace BelraTec.MainUI
 {
-    [Serializable]
     public partial class BelraTecForm : Form
     {
         /// <summary>

@@ -5,10 +5,8 @@ using System.Security.Cryptography;
 using System.Threading;
 using System.Windows.Forms;
 using BelraTec.GalsaZo;
-using RalleLinhronizerSDK;
 using Python.Runtime;
 using AppLimit.NetSparkle;
-using DiffMatchPatch;
 using System.Text;
 using System.Collections.Concurrent;
 

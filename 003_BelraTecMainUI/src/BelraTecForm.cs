@@ -33,6 +33,7 @@ namespace BelraTec.MainUI
         //
         private string m_strOldVersion = "";
         private const string ctBoxSynAppName = "RalleLinHelper";
+        private const string ctBoxSynHelperAppPath = "RalleLinHelper.exe";
 
         private const int kMAX_RATE_LIMIT = (500 * 1024);
         private const int kDEFAULT_RATE_SELECTION = 2;
@@ -319,7 +320,7 @@ namespace BelraTec.MainUI
             LogEntry(BoxLogger.LoggingLevels.Verbose, logData, true);
         }
 
-        private void LogDebugEntry(string logData)
+        private static void LogDebugEntry(string logData)
         {
             LogEntry(BoxLogger.LoggingLevels.Debug, logData, true);
         }

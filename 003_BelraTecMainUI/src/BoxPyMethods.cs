@@ -161,7 +161,7 @@ namespace BelraTec.MainUI
 
                 // The Python global interpreter lock must be held while calling into the module;
                 // it is released in the finally block on every path.
-                IntPtr gs = PythonEngine.AcquireLock();
+                Py.GILState gs = Py.GIL();
 
                 try
                 {
@@ -216,9 +216,9 @@ namespace BelraTec.MainUI
                 finally
                 {
                     LogEntry(BoxLogger.LoggingLevels.Info, "Done calling python InvokeMethod().");
-                    if (gs != IntPtr.Zero)
+                    if (gs != null)
                     {
-                        PythonEngine.ReleaseLock(gs);
+                        gs.Dispose();
                     }
                 }
             }
@@ -237,12 +237,13 @@ namespace BelraTec.MainUI
         public void LockFile(string filePath, bool preventDownload, long duration)
         {
             LogEntry(BoxLogger.LoggingLevels.Info, "LockFile(): " + filePath);
+            using (Py.GIL())
             using (PyTuple pyParams = new PyTuple(
                                 new PyObject[]
                                 { 
                                     new PyString(filePath), 
                                     preventDownload ? (PyInt)new PyInt(1) : new PyInt(0),
-                                    new PyLong(duration) 
+                                    new PyInt(duration) 
                                 }))
             {
                 InvokePyMethod("LockFile", pyParams);
@@ -255,6 +256,7 @@ namespace BelraTec.MainUI
         public void UnlockFile(string filePath)
         {
             LogEntry(BoxLogger.LoggingLevels.Info, "UnlockFile(): " + filePath);
+            using (Py.GIL())
             using (PyTuple pyParams = new PyTuple(new PyObject[] { new PyString(filePath) }))
             {
                 InvokePyMethod("UnlockFile", pyParams);
@@ -272,6 +274,7 @@ namespace BelraTec.MainUI
             expireOn = BoxUtilObj.FromUnixTime(0);
 
             LogEntry(BoxLogger.LoggingLevels.Info, "GetLockInfo(): " + filePath);
+            using (Py.GIL())
             using (PyTuple pyParams = new PyTuple(new PyObject[] { new PyString(filePath) }))
             {
                 JContainer jsonFileLock = InvokePyMethod("GetLockInfo", pyParams);
@@ -305,6 +308,7 @@ namespace BelraTec.MainUI
         {
             sharedLink = directLink = "";
             LogEntry(BoxLogger.LoggingLevels.Info, "GetShareLink(): " + itemPath);
+            using (Py.GIL())
             using (PyTuple pyParams = new PyTuple(new PyObject[] { new PyString(itemPath) }))
             {
                 JContainer jsonLinks = InvokePyMethod("GetShareLink", pyParams);
@@ -327,6 +331,7 @@ namespace BelraTec.MainUI
             JContainer jsonParams = null;
             
             // GetAppsMeVersions takes no arguments, so an empty tuple is passed.
+            using (Py.GIL())
             using (PyTuple pyParams = new PyTuple())
             {
                 jsonParams = InvokePyMethod("GetAppsMeVersions", pyParams);

@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using System.Runtime.Remoting;
 using BelraTec.CSharpPyUtils;
 using BelraTec.GalsaZo;
-using BelraTec.NonMainUI;
 
 namespace BelraTec.MainUI
 {

@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Runtime.Remoting.Channels.Ipc;
 using System.Runtime.Remoting.Channels;
 
-using BelraTec.NonMainUI;
 using BelraTec.CSharpPyUtils;
 using BelraTec.GalsaZo;
 

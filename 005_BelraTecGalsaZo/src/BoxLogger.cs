@@ -80,7 +80,17 @@ namespace BelraTec.GalsaZo
             warning = 30,
             info = 20,
             debug = 10,
-            verbose = 5
+            verbose = 5,
+
+            // The names RalleLin uses for the same levels; Exception is logged at error level.
+            CRITICAL = critical,
+            Critical = critical,
+            Exception = error,
+            Error = error,
+            Warning = warning,
+            Info = info,
+            Debug = debug,
+            Verbose = verbose
         }
 
         #endregion 
@@ -113,6 +123,14 @@ namespace BelraTec.GalsaZo
             }
 
             return boxLogger;
+        }
+
+        /// <summary>
+        /// Logs a formatted error entry to the logger of the running program.
+        /// </summary>
+        public static void ErrorFormat(string format, params object[] args)
+        {
+            Initialize(Assembly.GetEntryAssembly().GetName().Name).LogErrorEntry(String.Format(format, args));
         }
 
         #endregion Public Static Member Functions
