@@ -894,8 +894,9 @@ namespace BelraTec.MainUI
             t.GetField("text", hidden).SetValue(notifyIconBelraTec, text);
             // UpdateIcon is called only when the icon is already added to the tray. Before that,
             // setting the field is enough, because the icon picks up the stored text when it is
-            // shown.
-            if ((bool)t.GetField("added", hidden).GetValue(notifyIconBelraTec))
+            // shown. Mono's NotifyIcon has no "added" field; there the stored text is used too.
+            FieldInfo addedField = t.GetField("added", hidden);
+            if (addedField != null && (bool)addedField.GetValue(notifyIconBelraTec))
                 t.GetMethod("UpdateIcon", hidden).Invoke(notifyIconBelraTec, new object[] { true });
         }
 

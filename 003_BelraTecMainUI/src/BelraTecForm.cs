@@ -477,7 +477,8 @@ namespace BelraTec.MainUI
                 channel = new IpcServerChannel("BelraTecChannel");
 
                 LogInfoEntry("BelraTecForm::ctor: Register IpcServerChannel");
-                ChannelServices.RegisterChannel(channel, true);
+                // The IPC channel is a local socket that is not securable, so no security is asked for.
+                ChannelServices.RegisterChannel(channel, false);
 
                 LogInfoEntry("BelraTecForm::ctor: Register WellKnownServiceType");
                 RemotingConfiguration.RegisterWellKnownServiceType(typeof(ServerMethods), "ServerMethods", WellKnownObjectMode.Singleton);

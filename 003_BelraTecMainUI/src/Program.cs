@@ -156,7 +156,7 @@ namespace BelraTec.MainUI
                 // Must be registered before ServerMethods is constructed. With the well-known
                 // client type registered, new ServerMethods() yields a proxy to the object served
                 // by the running instance on "BelraTecChannel", not a local object.
-                ChannelServices.RegisterChannel(clientCh, true);
+                ChannelServices.RegisterChannel(clientCh, false);
                 RemotingConfiguration.RegisterWellKnownClientType(
                                             typeof(ServerMethods),
                                             "ipc://BelraTecChannel/ServerMethods");
