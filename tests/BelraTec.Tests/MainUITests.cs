@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Ipc;
+using System.Threading;
+using System.Windows.Forms;
+using BelraTec.GalsaZo;
+using BelraTec.MainUI;
+using Xunit;
+
+namespace BelraTec.Tests
+{
+    /// <summary>
+    /// RalleLin's start (engine stand-in, config, IPC, logged-out window), its helper watchdog and
+    /// Exit. A BelraTecForm starts the embedded Python once per process, and the thread that made
+    /// the first form holds Python's thread state, so every form is made, used and closed on one
+    /// UI thread (OnUiThread), and each is closed through CloseForm before the next is made
+    /// (WithForm). The form also starts RalleLinHelper; WithForm kills the helpers that appear.
+    /// </summary>
+    public class MainUITests
+    {
+        private static readonly BlockingCollection<Action> s_uiWork = new BlockingCollection<Action>();
+
+        static MainUITests()
+        {
+            Thread uiThread = new Thread(() => { foreach (Action work in s_uiWork.GetConsumingEnumerable()) work(); });
+            uiThread.IsBackground = true;
+            uiThread.SetApartmentState(ApartmentState.STA);
+            uiThread.Start();
+        }
+
+        /// <summary>Runs work on the one UI thread and waits for it; its exception is rethrown.</summary>
+        internal static void OnUiThread(Action work)
+        {
+            Exception error = null;
+            using (ManualResetEventSlim done = new ManualResetEventSlim())
+            {
+                s_uiWork.Add(() => { try { work(); } catch (Exception e) { error = e; } done.Set(); });
+                done.Wait();
+            }
+            if (error != null)
+                throw new TargetInvocationException(error);
+        }
+
+        /// <summary>Makes a shown BelraTecForm, runs body with it and closes it, all on the UI thread.</summary>
+        internal static void WithForm(Action<BelraTecForm> body, params string[] args)
+        {
+            HashSet<int> helpers = HelperPids();
+            try
+            {
+                OnUiThread(() =>
+                {
+                    BelraTecForm form = new BelraTecForm(args);
+                    try
+                    {
+                        form.Show();
+                        Application.DoEvents();
+                        body(form);
+                    }
+                    finally
+                    {
+                        if (!form.IsDisposed)
+                            Call(form, "CloseForm", false);
+                    }
+                });
+            }
+            finally
+            {
+                foreach (int pid in HelperPids().Except(helpers))
+                    Kill(pid);
+            }
+        }
+
+        internal static object Get(object obj, string name)
+        {
+            return obj.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(obj);
+        }
+
+        internal static object Call(object obj, string name, params object[] args)
+        {
+            return obj.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(obj, args);
+        }
+
+        internal static HashSet<int> HelperPids()
+        {
+            return new HashSet<int>(Process.GetProcessesByName("RalleLinHelper").Select(p => p.Id));
+        }
+
+        private static void Kill(int pid)
+        {
+            try
+            {
+                Process helper = Process.GetProcessById(pid);
+                helper.Kill();
+                helper.WaitForExit(10000);
+            }
+            catch (ArgumentException)
+            {
+            }
+        }
+
+        private static HashSet<int> WaitForNewHelpers(HashSet<int> known)
+        {
+            for (int i = 0; i < 100; i++)
+            {
+                HashSet<int> added = new HashSet<int>(HelperPids().Except(known));
+                if (added.Count > 0)
+                    return added;
+                Thread.Sleep(100);
+            }
+            return new HashSet<int>();
+        }
+
+        [Fact]
+        public void StartShowsTheLoggedOutWindowWithTheEngineUp()
+        {
+            File.Delete(Path.Combine(BoxUtilObj.GetAppDataFolderPath(), "BelraTec", "UserInfo.xml"));
+            WithForm(form =>
+            {
+                Assert.NotNull(Get(form, "m_pyAppInitModule"));
+                Assert.Equal(Path.Combine(BoxUtilObj.GetAppDataFolderPath(), "BelraTec", "UserInfo.xml"), Get(form, "m_strLastLoggedInUserInfoPath"));
+                Assert.Contains("ipc://BelraTecChannel", ChannelServices.RegisteredChannels.OfType<IpcServerChannel>().Select(c => c.GetChannelUri()));
+                Assert.True(form.Visible);
+                Assert.False((bool)Get(form, "loggedin"));
+                Assert.True((bool)Get(form, "loaded"));
+                Assert.True(((TextBox)Get(form, "EmailTextBox")).Enabled);
+                Assert.True(((TextBox)Get(form, "PasswordTextBox")).Enabled);
+                Assert.Equal("Log in", ((Button)Get(form, "SubmitAndLogoutButton")).Text);
+                Assert.True(((Panel)Get(form, "SettingsPanel")).Visible);
+                Assert.False(((ToolStripMenuItem)Get(form, "OpenRootSyncingFolderTrayBarMenu")).Enabled);
+            });
+        }
+
+        [Fact]
+        public void WatchdogStartsTheHelperOnlyWhenItIsNotRunning()
+        {
+            HashSet<int> before = HelperPids();
+            WithForm(form =>
+            {
+                // The form's start ran the watchdog once.
+                HashSet<int> started = WaitForNewHelpers(before);
+                if (before.Count == 0)
+                    Assert.Single(started);
+                HashSet<int> running = HelperPids();
+
+                Call(form, "CheckOnRalleLinHelperProcess");
+                Thread.Sleep(1000);
+                Assert.Equal(running, HelperPids());
+
+                foreach (int pid in running.Except(before))
+                    Kill(pid);
+                if (before.Count == 0)
+                {
+                    Call(form, "CheckOnRalleLinHelperProcess");
+                    Assert.Single(WaitForNewHelpers(new HashSet<int>()));
+                }
+            });
+        }
+
+        [Fact]
+        public void ExitFromTheTrayShutsTheEngineDown()
+        {
+            WithForm(form =>
+            {
+                // Answers the close warning with Yes once it shows.
+                System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer();
+                answer.Interval = 200;
+                answer.Tick += delegate
+                {
+                    foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f != form && f.Modal).ToList())
+                        open.DialogResult = DialogResult.Yes;
+                };
+                answer.Start();
+                try
+                {
+                    Call(form, "ExitTrayBarMenu_Click", null, EventArgs.Empty);
+                }
+                finally
+                {
+                    answer.Dispose();
+                }
+                Assert.Null(Get(form, "m_pyAppInitModule"));
+                Assert.True((bool)Get(form, "_isFormClosed"));
+                Assert.True(form.IsDisposed);
+            });
+        }
+    }
+}
