@@ -378,9 +378,9 @@ namespace RalleLinHelper
             {
                 String parentDir = null;
                 // Parent is taken from the string, not Directory.GetParent, so this does not
-                // depend on the path still existing. With no backslash parentDir stays null and
+                // depend on the path still existing. With no separator parentDir stays null and
                 // the loop throws into the catch.
-                int charIndex = fullPath.LastIndexOf('\\');
+                int charIndex = fullPath.LastIndexOf(Path.DirectorySeparatorChar);
                 if (charIndex >= 0)
                 {
                     parentDir = fullPath.Substring(0, charIndex);

@@ -82,13 +82,10 @@ namespace RalleLinHelper
                 s_threadedSyncItemTransactionRecorder = null;
             }
 
-
-            // This writes to the machine key, while Initialize reads and resets the flag through
-            // the user registry methods.
-            BoxUtilObj.SetBoxMachineRegistryDWORD("RalleLin",
-                                                  string.Empty,
-                                                  "RalleLinHelperCleanShutdown",
-                                                  1);
+            BoxUtilObj.SetBoxUserRegistryDWORD("RalleLin",
+                                               string.Empty,
+                                               "RalleLinHelperCleanShutdown",
+                                               1);
         }
 
         /// <summary>
@@ -152,6 +149,16 @@ namespace RalleLinHelper
                 // Get notification of session end
                 SystemEvents.SessionEnding += new SessionEndingEventHandler(SystemEvents_SessionEnding);
 
+                // Watcher events are raised on this form's thread, one at a time
+                _userInfoFileWatcher.SynchronizingObject = this;
+                _targetFolderWatcher.SynchronizingObject = this;
+                _targetParentFolderWatcher.SynchronizingObject = this;
+
+                // Okay, setup FileWatcher on this file, so when ever we get a change 
+                // notification we will re-initialize to new path
+                _userInfoFileWatcher.NotifyFilter = System.IO.NotifyFilters.FileName | System.IO.NotifyFilters.LastWrite;
+                _userInfoFileWatcher.Changed += new FileSystemEventHandler(UserInfoFileWatcherChanged);
+
                 // pick up the folder under watch, and begin any monitoring needed on this folder
                 string lastSessionUserInfoFilePath = BoxUtilObj.GetLastLoggedInUserInfoFilePath();
                 // With no last-user info file, the user-info watcher stays off;
@@ -160,11 +167,6 @@ namespace RalleLinHelper
                 {                    
                     try
                     {
-                        // Okay, setup FileWatcher on this file, so when ever we get a change 
-                        // notification we will re-initialize to new path
-                        _userInfoFileWatcher.NotifyFilter = System.IO.NotifyFilters.FileName | System.IO.NotifyFilters.LastWrite;
-                        _userInfoFileWatcher.Changed += new FileSystemEventHandler(UserInfoFileWatcherChanged);
-
                         m_BoxLogger.LogInfoEntry("setup to watch user info. file changes: " + lastSessionUserInfoFilePath);
                         
                         string UserDirectoryPath = System.IO.Path.GetDirectoryName(lastSessionUserInfoFilePath);
@@ -370,8 +372,11 @@ namespace RalleLinHelper
                     // get new path, and get new one if we are running
                     _targetFolderPath = targetPath;
 
-                    // An empty path makes the FileSystemWatcher Path setter throw, so an empty
-                    // target ends here in the outer catch and is rethrown.
+                    // An empty target ends here in the outer catch and is rethrown.
+                    if (targetPath == string.Empty)
+                    {
+                        throw new RalleLinHelperException("SetTargetFolderPath", "no folder to monitor");
+                    }
                     _targetFolderWatcher.Path = targetPath;
 
                     _fileOpsFilePath = BoxUtilObj.GetSyncFolderTransactionsFilePathOfLastLoggedInUser(m_BoxLogger);
@@ -403,6 +408,10 @@ namespace RalleLinHelper
                     }
 
                     // Intialize the recorder thread
+                    if (s_threadedSyncItemTransactionRecorder != null)
+                    {
+                        s_threadedSyncItemTransactionRecorder.Terminate(false);
+                    }
                     RalleLinHelper.MainFrm.s_threadedSyncItemTransactionRecorder = new BoxThreadedTransactionRecorder(_targetFolderPath, _fileOpsFilePath,
                         _lastSyncRegistryPath, m_BoxLogger, this);
 
@@ -464,6 +473,7 @@ namespace RalleLinHelper
             if (s_threadedSyncItemTransactionRecorder != null)
             {
                 s_threadedSyncItemTransactionRecorder.AddSyncItemTransaction(rec);
+                WriteToFileOpsEdit(rec);
             }
         }
         
@@ -634,7 +644,7 @@ namespace RalleLinHelper
             if (rec != null && Visible)
             {
                 // Write data on to UI control
-                fileOpsEdit.Text += rec.Serialize();
+                fileOpsEdit.Text += rec.Serialize() + Environment.NewLine;
             }
         }
 

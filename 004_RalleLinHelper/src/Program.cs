@@ -50,6 +50,8 @@ namespace RalleLinHelper
                 {
                     try
                     {
+                        Application.ThreadException += new ThreadExceptionEventHandler(Application_ThreadException);
+                        AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
                         Application.EnableVisualStyles();
                         Application.SetCompatibleTextRenderingDefault(false);
 
