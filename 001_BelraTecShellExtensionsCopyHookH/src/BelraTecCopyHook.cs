@@ -38,7 +38,7 @@ namespace BelraTec.ShellExtensions.CopyHookHandler
 
             // Searches only past the prefix, so a lone trailing separator still counts as root
             // level.
-            int index = path.IndexOf("\\", l_strRalleLinFolderPathPlusSeparator.Length);
+            int index = path.IndexOf(Path.DirectorySeparatorChar, l_strRalleLinFolderPathPlusSeparator.Length);
 
             return (System.IO.Directory.Exists(path) && (index == -1 || (index == (path.Length - 1))));
         }
@@ -114,15 +114,10 @@ namespace BelraTec.ShellExtensions.CopyHookHandler
 
                 // All four bits of FOF_NO_UI must be set; any subset still counts as interactive.
                 bool bSilent = ((wFlags & (uint)eSHELL_FILEOP_FLAGS.FOF_NO_UI) == (uint)eSHELL_FILEOP_FLAGS.FOF_NO_UI);
-                // Paths are lowered so the later equality tests, which compare case-sensitively,
-                // match regardless of case.
-                l_strRalleLinFolderPath = l_strRalleLinFolderPath.ToLower();
                 string l_strRalleLinFolderPathPlusSeparator = l_strRalleLinFolderPath + Path.DirectorySeparatorChar;
 
-                pszSrcFile = pszSrcFile.ToLower();
                 if (wFunc == (uint)eSHELL_FILE_OPERATIONS.FO_MOVE)
                 {
-                    pszDestFile = pszDestFile.ToLower();
                     // A top-level synced folder leaving the sync tree. Silent operations proceed
                     // without asking.
                     if (IsRootLevelFolder(l_strRalleLinFolderPathPlusSeparator, pszSrcFile)
@@ -169,8 +164,7 @@ namespace BelraTec.ShellExtensions.CopyHookHandler
                                 if (srcInfo != null)
                                 {
                                     string sRoot = srcInfo.Root.FullName;
-                                    // A drive root such as "c:\" as source means a whole drive;
-                                    // comparison is exact because the source was lowered.
+                                    // A drive root such as "c:\" as source means a whole drive.
                                     if (sRoot.Equals(pszSrcFile))
                                     {
                                         if (!bSilent)
@@ -219,8 +213,6 @@ namespace BelraTec.ShellExtensions.CopyHookHandler
                         if (srcInfo != null)
                         {
                             string sRoot = srcInfo.Root.FullName;
-                            // Case-insensitive here because the copy branch does not lower the
-                            // destination, only the source.
                             if (sRoot.Equals(pszSrcFile, StringComparison.CurrentCultureIgnoreCase))
                             {
                                 if (!bSilent)
