@@ -200,6 +200,31 @@ namespace BelraTec.GalsaZo
         }
 
         /// <summary>
+        /// Whether the process runs the named program. A program run by mono carries the runtime's
+        /// process name, so there the program file on its command line is compared.
+        /// </summary>
+        private static bool IsInstanceOf(Process instance, String appName)
+        {
+            try
+            {
+                if (instance.ProcessName.ToLower() == appName.ToLower())
+                    return true;
+                if (instance.ProcessName.StartsWith("mono"))
+                {
+                    foreach (String arg in File.ReadAllText("/proc/" + instance.Id + "/cmdline").Split('\0'))
+                    {
+                        if (arg.ToLower().EndsWith(".exe"))
+                            return Path.GetFileName(arg).ToLower() == appName.ToLower() + ".exe";
+                    }
+                }
+            }
+            catch
+            {
+            }
+            return false;
+        }
+
+        /// <summary>
         /// Tries each process with this name in turn and stops at the first one that has a window;
         /// hWnd is left unchanged if none has one.
         /// </summary>
@@ -207,10 +232,10 @@ namespace BelraTec.GalsaZo
         {
             String name = appName;
             int pid = -1;
-            Process[] processes= Process.GetProcessesByName(name);
+            Process[] processes= Process.GetProcesses();
             foreach (Process instance in processes)
             {
-                if (instance.ProcessName.ToLower() == name.ToLower())
+                if (IsInstanceOf(instance, name))
                 {
                     pid = instance.Id;
                     GetAppMainWindowHandle(pid, ref hWnd);
@@ -298,11 +323,11 @@ namespace BelraTec.GalsaZo
         public static void CloseApplication(String appName)
         {                       
             String name = appName;
-            Process[] processes = Process.GetProcessesByName(name);
+            Process[] processes = Process.GetProcesses();
             foreach (Process instance in processes)
             {
                 // close it, or kill it if it does not close
-                if (instance.ProcessName.ToLower() == name.ToLower())
+                if (IsInstanceOf(instance, name))
                 {
 
                     // get the hWnd and make sure it is the right process

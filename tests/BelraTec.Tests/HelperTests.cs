@@ -15,7 +15,8 @@ namespace BelraTec.Tests
     public class HelperTests
     {
         // One UI thread runs every MainFrm in turn: mono's WinForms sync context serves only the first UI thread
-        private static readonly BlockingCollection<Action> s_uiWork = new BlockingCollection<Action>();
+        // (MainUITests runs its forms on it too)
+        internal static readonly BlockingCollection<Action> s_uiWork = new BlockingCollection<Action>();
         private static readonly Thread s_uiThread = StartUiThread();
 
         private static Thread StartUiThread()

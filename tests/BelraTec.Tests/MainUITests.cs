@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -11,6 +10,7 @@ using System.Threading;
 using System.Windows.Forms;
 using BelraTec.GalsaZo;
 using BelraTec.MainUI;
+using Python.Runtime;
 using Xunit;
 
 namespace BelraTec.Tests
@@ -24,23 +24,15 @@ namespace BelraTec.Tests
     /// </summary>
     public class MainUITests
     {
-        private static readonly BlockingCollection<Action> s_uiWork = new BlockingCollection<Action>();
+        private static IntPtr s_pyThreadState = IntPtr.Zero;
 
-        static MainUITests()
-        {
-            Thread uiThread = new Thread(() => { foreach (Action work in s_uiWork.GetConsumingEnumerable()) work(); });
-            uiThread.IsBackground = true;
-            uiThread.SetApartmentState(ApartmentState.STA);
-            uiThread.Start();
-        }
-
-        /// <summary>Runs work on the one UI thread and waits for it; its exception is rethrown.</summary>
+        /// <summary>Runs work on the one UI thread (HelperTests') and waits for it; its exception is rethrown.</summary>
         internal static void OnUiThread(Action work)
         {
             Exception error = null;
             using (ManualResetEventSlim done = new ManualResetEventSlim())
             {
-                s_uiWork.Add(() => { try { work(); } catch (Exception e) { error = e; } done.Set(); });
+                HelperTests.s_uiWork.Add(() => { try { work(); } catch (Exception e) { error = e; } done.Set(); });
                 done.Wait();
             }
             if (error != null)
@@ -55,6 +47,10 @@ namespace BelraTec.Tests
             {
                 OnUiThread(() =>
                 {
+                    // The UI thread takes back the Python lock it let go after the last form.
+                    if (s_pyThreadState != IntPtr.Zero)
+                        PythonEngine.EndAllowThreads(s_pyThreadState);
+                    s_pyThreadState = IntPtr.Zero;
                     BelraTecForm form = new BelraTecForm(args);
                     try
                     {
@@ -66,6 +62,9 @@ namespace BelraTec.Tests
                     {
                         if (!form.IsDisposed)
                             Call(form, "CloseForm", false);
+                        // CloseForm leaves the Python lock with this thread; other threads (the
+                        // runner's exit among them) need it while no form is open.
+                        s_pyThreadState = PythonEngine.BeginAllowThreads();
                     }
                 });
             }
@@ -86,9 +85,23 @@ namespace BelraTec.Tests
             return obj.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(obj, args);
         }
 
+        /// <summary>The running RalleLinHelper processes (mono names them all after itself, so the command line tells).</summary>
         internal static HashSet<int> HelperPids()
         {
-            return new HashSet<int>(Process.GetProcessesByName("RalleLinHelper").Select(p => p.Id));
+            HashSet<int> pids = new HashSet<int>();
+            foreach (string proc in Directory.GetDirectories("/proc"))
+            {
+                int pid;
+                try
+                {
+                    if (int.TryParse(Path.GetFileName(proc), out pid) && File.ReadAllText(Path.Combine(proc, "cmdline")).Contains("RalleLinHelper.exe"))
+                        pids.Add(pid);
+                }
+                catch (IOException)
+                {
+                }
+            }
+            return pids;
         }
 
         private static void Kill(int pid)
