@@ -62,6 +62,8 @@ namespace BelraTec.Tests
                     {
                         if (!form.IsDisposed)
                             Call(form, "CloseForm", false);
+                        // The watchdog timer outlives the form; it would start helpers in later tests.
+                        ((System.Windows.Forms.Timer)Get(form, "_ralleLinHelperCheckTimer")).Dispose();
                         // CloseForm leaves the Python lock with this thread; other threads (the
                         // runner's exit among them) need it while no form is open.
                         s_pyThreadState = PythonEngine.BeginAllowThreads();
