@@ -858,6 +858,9 @@ namespace BelraTec.MainUI
 
         private void ExceptionReportTimer_Tick(object sender, EventArgs e)
         {
+            BackgroundWorker exceptionReportWorker = new BackgroundWorker();
+            exceptionReportWorker.DoWork += new DoWorkEventHandler(ExceptionReport_DoWork);
+            exceptionReportWorker.RunWorkerAsync();
         }
 
         /// <summary>

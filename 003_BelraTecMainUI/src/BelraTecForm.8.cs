@@ -35,6 +35,7 @@ namespace BelraTec.MainUI
             this.toolStripSeparator6 = new System.Windows.Forms.ToolStripSeparator();
             this.OpenBelraTecWindowTrayBarMenu = new System.Windows.Forms.ToolStripMenuItem();
             this.CheckForUpdateTrayBarMenu = new System.Windows.Forms.ToolStripMenuItem();
+            this.ReportABugTrayBarMenu = new System.Windows.Forms.ToolStripMenuItem();
             this.toolStripSeparator2 = new System.Windows.Forms.ToolStripSeparator();
             this.toolStripMenuItem2 = new System.Windows.Forms.ToolStripMenuItem();
             this.LoggingLevelComboBox = new System.Windows.Forms.ToolStripComboBox();
@@ -162,6 +163,7 @@ namespace BelraTec.MainUI
             this.toolStripSeparator6,
             this.OpenBelraTecWindowTrayBarMenu,
             this.CheckForUpdateTrayBarMenu,
+            this.ReportABugTrayBarMenu,
             this.toolStripSeparator2,
             this.toolStripMenuItem2,
             this.toolStripSeparator3,
@@ -232,6 +234,13 @@ namespace BelraTec.MainUI
             this.CheckForUpdateTrayBarMenu.Size = new System.Drawing.Size(212, 22);
             this.CheckForUpdateTrayBarMenu.Text = "Check for update";
             this.CheckForUpdateTrayBarMenu.Click += new System.EventHandler(this.CheckForUpdateTrayBarMenu_Click);
+            // 
+            // ReportABugTrayBarMenu
+            // 
+            this.ReportABugTrayBarMenu.Name = "ReportABugTrayBarMenu";
+            this.ReportABugTrayBarMenu.Size = new System.Drawing.Size(212, 22);
+            this.ReportABugTrayBarMenu.Text = "Report a problem...";
+            this.ReportABugTrayBarMenu.Click += new System.EventHandler(this.ReportABugTrayBarMenu_Click);
             // 
             // toolStripSeparator2
             // 

@@ -198,6 +198,7 @@ namespace BelraTec.MainUI
         private Label labelLoginName;
         private Label labelLoginEmail;
         private ToolStripMenuItem CheckForUpdateTrayBarMenu;
+        private ToolStripMenuItem ReportABugTrayBarMenu;
         private ToolStripSeparator toolStripSeparator3;
         private ToolStripMenuItem RecentlyUpdatedFilesTrayBarMenu;
         private ToolStripMenuItem RecentlyDeletedFilesTrayBarMenu;
@@ -376,6 +377,7 @@ namespace BelraTec.MainUI
                         m_urlBoxLogin = (string)GetValueFromJSONContainer(appConfigData, "box_login_url");
                         m_urlBoxLoginUsingAuthToken = (string)GetValueFromJSONContainer(appConfigData, "box_login_ex_url");
                         m_urlBoxReportURL = (string)GetValueFromJSONContainer(appConfigData, "box_report_error_url");
+                        BoxUtilObj.s_strErrorReportURL = m_urlBoxReportURL;
                         m_urlBoxReleaseNotesURL = (string)GetValueFromJSONContainer(appConfigData, "rallelin_release_notes_url");
                         m_urlRalleLinDownloadURL = (string)GetValueFromJSONContainer(appConfigData, "rallelin_download_url");
                     }
