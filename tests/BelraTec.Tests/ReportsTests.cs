@@ -113,6 +113,40 @@ namespace BelraTec.Tests
             return path;
         }
 
+        /// <summary>Starts stubs/report_server.py on a free port and points the engine's box_report_error_url at it.</summary>
+        private static Process StartReportServer(string folder)
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            string script = Path.Combine(Path.GetDirectoryName(typeof(ReportsTests).Assembly.Location), "..", "..", "stubs", "report_server.py");
+            ProcessStartInfo start = new ProcessStartInfo("python3", string.Format("\"{0}\" --port {1} --dir \"{2}\"", script, port, folder));
+            start.UseShellExecute = false;
+            start.RedirectStandardOutput = true;
+            start.RedirectStandardError = true;
+            Process server = Process.Start(start);
+            server.StandardOutput.ReadLine();
+            // The engine reads its settings from its environment, copied when Python started.
+            string url = "http://127.0.0.1:" + port + "/report";
+            Environment.SetEnvironmentVariable("BELRATEC_REPORT_URL", url);
+            if (PythonEngine.IsInitialized)
+            {
+                using (Py.GIL())
+                {
+                    Py.Import("os").GetAttr("environ").SetItem("BELRATEC_REPORT_URL", new PyString(url));
+                }
+            }
+            return server;
+        }
+
+        private static void Stop(Process server)
+        {
+            if (!server.HasExited)
+                server.Kill();
+            server.WaitForExit();
+        }
+
         [Fact]
         public void MovedSyncFolderTakesItsFilesAndIsUsedFromItsNewPlace()
         {
@@ -202,6 +236,179 @@ namespace BelraTec.Tests
                 Assert.Equal("theirs", File.ReadAllText(Path.Combine(target, "Notes", "n.txt")));
                 Assert.Equal(target, MainUITests.Get(form, "m_strSyncRootFolderPath"));
             }));
+        }
+
+        [Fact]
+        public void SyncAsksWhereRootLevelFilesGoAndOpensTheConflictReport()
+        {
+            string email = "conflict@example.com";
+            // A new account's sync folder is made in Documents; the server holds Report.txt, the folder report.txt.
+            string syncFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "My Box Files");
+            Directory.CreateDirectory(Path.Combine(syncFolder, "Docs"));
+            File.WriteAllText(Path.Combine(syncFolder, "Docs", "report.txt"), "mine");
+            File.WriteAllText(Path.Combine(syncFolder, "top.txt"), "top");
+            Directory.CreateDirectory(AppData(email, "ServerFiles", "Docs"));
+            File.WriteAllText(AppData(email, "ServerFiles", "Docs", "Report.txt"), "theirs");
+
+            MainUITests.WithForm(form =>
+            {
+                bool asked = false, reportShown = false;
+                Answering(open =>
+                {
+                    if (open is RootLevelFilesForm2)
+                    {
+                        asked = true;
+                        open.DialogResult = DialogResult.OK;
+                    }
+                    else if (open is RalleLinReport)
+                    {
+                        // Mono's WebBrowser keeps no html: the window opens only when the update holds it.
+                        reportShown = true;
+                        open.Close();
+                    }
+                    return true;
+                }, () => LoggedIn(form, email, () => Assert.True(Pump(() => reportShown))));
+
+                Assert.True(asked);
+                Assert.True(File.Exists(Path.Combine(syncFolder, "Default Sync Folder", "top.txt")));
+            });
+        }
+
+        [Fact]
+        public void SavedLogsZipHoldsTheLogsRegistryDumpUpdateLogDatabaseAndLockCache()
+        {
+            string email = "logs@example.com";
+            string zip = Path.Combine(NewFolder(), "logs.zip");
+            MainUITests.WithForm(form => LoggedIn(form, email, () =>
+            {
+                string logs = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "RalleLin", "Logs");
+                File.AppendAllText(Path.Combine(logs, "NetSparkle.log"), "");
+                File.WriteAllText(AppData(email, "LockedFiles.json"), "{}");
+                List<string> told = new List<string>();
+                Answering(open =>
+                {
+                    if (Field(open, "owner") is SaveFileDialog)
+                    {
+                        ((ComboBox)Field(Field(open, "owner"), "fileNameComboBox")).Text = zip;
+                        ((Button)Field(Field(open, "owner"), "openSaveButton")).PerformClick();
+                    }
+                    else if (MessageBoxText(open) != null)
+                    {
+                        told.Add(MessageBoxText(open));
+                        open.DialogResult = DialogResult.OK;
+                    }
+                    return true;
+                }, () => MainUITests.Call(form, "CollectLogsMenuItem_Click", null, EventArgs.Empty));
+
+                Assert.Equal(new[] { Message("SYNC_LOGS_SAVED_SUCCESSFULLY") }, told);
+                using (ZipFile saved = new ZipFile(zip))
+                {
+                    List<string> names = saved.Cast<ZipEntry>().Select(entry => entry.Name).ToList();
+                    Assert.Contains("RegistryDump.txt", names);
+                    Assert.Contains("NetSparkle_AutoUpdate.log", names);
+                    Assert.Contains("SyncEngine.json", names);
+                    Assert.Contains("LockedFiles.json", names);
+                    Assert.Contains(names, name => name.StartsWith("RalleLinLog"));
+                    Assert.DoesNotContain("NetSparkle.log", names);
+                    using (StreamReader dump = new StreamReader(saved.GetInputStream(saved.GetEntry("RegistryDump.txt"))))
+                        Assert.Contains("userdata(" + email + ")", dump.ReadToEnd().ToLower());
+                }
+                Assert.False(File.Exists(Path.Combine(logs, "NetSparkle_AutoUpdate.log")));
+            }));
+        }
+
+        [Fact]
+        public void ProblemReportCountsAsSentOnlyWhenTheServerAnswersDone()
+        {
+            string folder = NewFolder();
+            Process server = StartReportServer(folder);
+            try
+            {
+                MainUITests.WithForm(form =>
+                {
+                    List<string> told = new List<string>();
+                    Func<Form, bool> answer = open =>
+                    {
+                        if (open is ReportBugForm)
+                        {
+                            ((TextBox)Field(open, "reportTextBox")).Text = "Sync stops at night";
+                            ((Button)Field(open, "sendButton")).PerformClick();
+                        }
+                        else if (MessageBoxText(open) != null)
+                        {
+                            told.Add(MessageBoxText(open));
+                            open.DialogResult = DialogResult.OK;
+                        }
+                        return true;
+                    };
+                    ToolStripMenuItem item = (ToolStripMenuItem)MainUITests.Get(form, "ReportABugTrayBarMenu");
+                    Assert.Contains(item, ((ContextMenuStrip)MainUITests.Get(form, "contextMenuStripNotifyIcon")).Items.Cast<ToolStripItem>());
+
+                    Answering(answer, () => { item.PerformClick(); Assert.True(Pump(() => told.Count == 1)); });
+                    Assert.Equal(Message("SYNC_YOUR_REPORT_HAS_BEEN_SENT"), told[0]);
+                    Assert.Contains("Report: Sync stops at night", File.ReadAllText(Directory.GetFiles(folder).Single()));
+
+                    Stop(server);
+                    Answering(answer, () => { item.PerformClick(); Assert.True(Pump(() => told.Count == 2)); });
+                    Assert.Equal(Message("SYNC_REPORT_FAILURE"), told[1]);
+                });
+            }
+            finally
+            {
+                Stop(server);
+            }
+        }
+
+        [Fact]
+        public void ExceptionReportsDueAreSentAndTheQueueSaved()
+        {
+            // A report that a previous run saved, last sent two hours ago, and one queued just now.
+            BoxErrorReportData due = new BoxErrorReportData();
+            due.m_strErrorMessage = "Earlier fault " + Guid.NewGuid();
+            due.m_longErrorCount = 3;
+            due.m_lastTimeErrorReportSent = DateTime.UtcNow.AddHours(-2).ToFileTimeUtc();
+            string saved = AppData("ExceptionReports.xml");
+            XmlSerializer serializer = new XmlSerializer(typeof(BoxErrorReportData[]));
+            Directory.CreateDirectory(Path.GetDirectoryName(saved));
+            using (FileStream file = File.Create(saved))
+                serializer.Serialize(file, new[] { due });
+            BoxUtilObj.LoadExceptionReports();
+            string fresh = "Fresh fault " + Guid.NewGuid();
+            BoxUtilObj.LogAndReportException(null, new InvalidOperationException(fresh), "ReportsTests: ", "", typeof(ReportsTests).Assembly);
+
+            string folder = NewFolder();
+            Process server = StartReportServer(folder);
+            try
+            {
+                Func<string, BoxErrorReportData> savedReport = text =>
+                {
+                    try
+                    {
+                        using (FileStream file = File.OpenRead(saved))
+                            return ((BoxErrorReportData[])serializer.Deserialize(file)).FirstOrDefault(r => r.m_strErrorMessage.Contains(text));
+                    }
+                    catch (Exception)
+                    {
+                        return null;
+                    }
+                };
+                MainUITests.WithForm(form =>
+                {
+                    MainUITests.Call(form, "ExceptionReportTimer_Tick", null, EventArgs.Empty);
+                    Assert.True(Pump(() => savedReport(fresh) != null));
+                });
+
+                string sent = File.ReadAllText(Directory.GetFiles(folder).Single());
+                Assert.Contains("Count: 3", sent);
+                Assert.Contains(due.m_strErrorMessage, sent);
+                Assert.Equal(0, savedReport(due.m_strErrorMessage).m_longErrorCount);
+                Assert.True(DateTime.FromFileTimeUtc(savedReport(due.m_strErrorMessage).m_lastTimeErrorReportSent) > DateTime.UtcNow.AddMinutes(-5));
+                Assert.Equal(1, savedReport(fresh).m_longErrorCount);
+            }
+            finally
+            {
+                Stop(server);
+            }
         }
     }
 }
