@@ -703,8 +703,9 @@ namespace BelraTec.MainUI
             {
                 //handle report completed
                 moveFolderProgressForm.CurrentProgressPercentage = 100;
-                // Hiding the dialog ends the modal ShowDialog loop in MoveFolderShowProgress.
-                moveFolderProgressForm.Hide();
+                // Closing the dialog ends the modal ShowDialog loop in MoveFolderShowProgress (on
+                // Mono a modal dialog that is only hidden leaves the main window disabled).
+                moveFolderProgressForm.Close();
 
                 // Clearing the worker makes any later progress callbacks from Python do nothing.
                 _moveWorker = null;

@@ -169,6 +169,8 @@ namespace BelraTec.Tests
                     return true;
                 }, () => MainUITests.Call(form, "SetRootSyncFolderLocation_Click", null, EventArgs.Empty));
 
+                // The window takes input again once the progress dialog is gone.
+                Assert.True((bool)typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethod("IsEnabled", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { form.Handle }));
                 Assert.True(File.Exists(Path.Combine(newFolder, "Docs", "a.txt")));
                 Assert.False(Directory.Exists(oldFolder));
                 Assert.Equal(newFolder, MainUITests.Get(form, "m_strSyncRootFolderPath"));
