@@ -6,7 +6,8 @@ using System.Collections.Generic;
 namespace AppLimit.NetSparkle
 {
     /// <summary>
-    /// Which message the program shows after a check: NoUpdate only after a forced check.
+    /// Which message the program shows after a check: NoUpdate and NetworkError only after a
+    /// forced check, ErrorInstalling whenever a chosen update cannot be downloaded.
     /// </summary>
     public enum AfterUpdateMessageBoxType
     {

@@ -71,8 +71,9 @@ namespace AppLimit.NetSparkle
         public Icon ApplicationWindowIcon { get; set; }
 
         /// <summary>
-        /// Setting it to true makes the running loop check now; such a check also reports
-        /// NoUpdate. It reads true until that check has begun.
+        /// Setting it to true makes the running loop check now; only such a check reports NoUpdate
+        /// and NetworkError (a failed download is always reported). It reads true until that
+        /// check has begun.
         /// </summary>
         public bool ForceUpdateCheck
         {
@@ -172,8 +173,11 @@ namespace AppLimit.NetSparkle
             }
             catch (Exception e)
             {
-                Log("Unable to read the appcast: " + e.Message);
-                CallOnUiThread(() => m_afterUpdateDisplayMessageBox(AfterUpdateMessageBoxType.NetworkError));
+                Log("Unable to read the appcast: " + e.GetBaseException().Message);
+                if (bForced)
+                {
+                    CallOnUiThread(() => m_afterUpdateDisplayMessageBox(AfterUpdateMessageBoxType.NetworkError));
+                }
                 return false;
             }
 
@@ -207,7 +211,7 @@ namespace AppLimit.NetSparkle
             }
             catch (Exception e)
             {
-                Log("Unable to download the update: " + e.Message);
+                Log("Unable to download the update: " + e.GetBaseException().Message);
                 CallOnUiThread(() => m_afterUpdateDisplayMessageBox(AfterUpdateMessageBoxType.ErrorInstalling));
                 return false;
             }
