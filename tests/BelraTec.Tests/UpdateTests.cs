@@ -111,6 +111,8 @@ namespace BelraTec.Tests
         {
             WithPublishedVersion("4.0.5", () => MainUITests.WithForm(form =>
             {
+                // In RalleLin's own process WebRequest reads the program's config (here the runner's).
+                Assert.NotNull(System.Configuration.ConfigurationManager.OpenExeConfiguration(typeof(BelraTecForm).Assembly.Location).GetSection("system.net/defaultProxy"));
                 List<AfterUpdateMessageBoxType> reported = UseFeed(form, Feed("4.0.0", "4.0.1"));
                 LogInAndCheck(form, () => reported.Count > 0);
                 Thread.Sleep(500);
