@@ -102,11 +102,11 @@ namespace BelraTec.GalsaZo
         {
             try
             {
-                string message = string.Format("{0}{1} {2} [{3} {4}] {5}", callerPrefix, ex.Message, additionalInfo,
-                    assembly.GetName().Name, assembly.GetName().Version, userInfo);
+                string message = string.Format("{0}{1} {2} [{3} {4}] {5}\r\n{6}", callerPrefix, ex.Message, additionalInfo,
+                    assembly.GetName().Name, assembly.GetName().Version, userInfo, ex.StackTrace);
                 if (logger != null)
                 {
-                    logger.LogErrorEntry(message + "\r\n" + ex.StackTrace);
+                    logger.LogErrorEntry(message);
                 }
                 if (!bOnlyLog)
                 {
@@ -116,7 +116,7 @@ namespace BelraTec.GalsaZo
                         if (!s_mapExceptionReports.TryGetValue(message, out report))
                         {
                             report = new BoxErrorReportData();
-                            report.m_strErrorMessage = message + "\r\n" + ex.StackTrace;
+                            report.m_strErrorMessage = message;
                             s_mapExceptionReports[message] = report;
                         }
                         report.m_longErrorCount++;
