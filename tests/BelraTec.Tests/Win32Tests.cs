@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using BelraTec.GalsaZo;
 using Xunit;
 
@@ -20,19 +21,30 @@ namespace BelraTec.Tests
         [Fact]
         public void MainWindowFoundOnlyForRunningApp()
         {
-            Process self = Process.GetCurrentProcess();
-            IntPtr hWnd = IntPtr.Zero;
-            RalleLinAppUtils.GetAppMainWindowHandle(self.ProcessName, ref hWnd);
-            Assert.Equal(new IntPtr(self.Id), hWnd);
+            // a program of a name no other process has
+            string name = "app" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            File.Copy("/bin/sleep", Path.Combine(Path.GetTempPath(), name));
+            Process app = Process.Start(Path.Combine(Path.GetTempPath(), name), "30");
+            try
+            {
+                IntPtr hWnd = IntPtr.Zero;
+                RalleLinAppUtils.GetAppMainWindowHandle(name, ref hWnd);
+                Assert.Equal(new IntPtr(app.Id), hWnd);
 
-            // a handle of another process is dropped and looked up again
-            hWnd = new IntPtr(1);
-            RalleLinAppUtils.GetAppMainWindowHandle(self.Id, ref hWnd);
-            Assert.Equal(new IntPtr(self.Id), hWnd);
+                // a handle of another process is dropped and looked up again
+                hWnd = new IntPtr(1);
+                RalleLinAppUtils.GetAppMainWindowHandle(app.Id, ref hWnd);
+                Assert.Equal(new IntPtr(app.Id), hWnd);
+            }
+            finally
+            {
+                app.Kill();
+            }
 
-            hWnd = IntPtr.Zero;
-            RalleLinAppUtils.GetAppMainWindowHandle("NoSuchApp" + Guid.NewGuid().ToString("N"), ref hWnd);
-            Assert.Equal(IntPtr.Zero, hWnd);
+            IntPtr hNone = IntPtr.Zero;
+
+            RalleLinAppUtils.GetAppMainWindowHandle("NoSuchApp" + Guid.NewGuid().ToString("N"), ref hNone);
+            Assert.Equal(IntPtr.Zero, hNone);
         }
 
         [Fact]
