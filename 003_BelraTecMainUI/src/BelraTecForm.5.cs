@@ -439,9 +439,9 @@ namespace BelraTec.MainUI
                 dialog.Description = MessageStr.SYNC_SELECT_WHERE_TO_MOVE_SYNCPOINT;
                 if (dialog.ShowDialog() == DialogResult.OK)
                 {
-                    // The chosen path is lowercased before it is checked and used as the move
-                    // destination.
-                    string path = dialog.SelectedPath.ToLower();
+                    // The chosen path is checked and used as the move destination as it is, since
+                    // the file system may tell letter case apart.
+                    string path = dialog.SelectedPath;
                     LogInfoEntry("BelraTecForm::SetRootSyncFolderLocation_Click: User Selected folder: " + path);
 
                     //Check if the new path is acceptable
