@@ -25,6 +25,12 @@ namespace BelraTec.MainUI
     {
         private void BelraTecForm_Load(object sender, EventArgs e)
         {
+            // Mono raises Load again each time the window's handle is made anew (as the -hidden
+            // start does when it gives the taskbar entry back); the start-up runs once.
+            if (loaded)
+            {
+                return;
+            }
             try
             {
                 LogInfoEntry("BelraTecForm::BelraTecForm_Load: Entering...");

@@ -301,6 +301,8 @@ namespace BelraTec.MainUI
                 }
 
                 //Get Favorites folder
+                // (mono has none: its empty path would put the shortcut in the current folder)
+                if (System.Environment.GetFolderPath(Environment.SpecialFolder.Favorites) != "")
                 {
                     string shortcutPath = Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.Favorites), new DirectoryInfo(m_strSyncRootFolderPath).Name + ".lnk");
 

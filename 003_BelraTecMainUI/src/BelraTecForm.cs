@@ -575,6 +575,9 @@ namespace BelraTec.MainUI
                             case "-hidden":
                                 LogInfoEntry ("BelraTec has been started and hidden in the tray bar");
                                 startHidden = true;
+                                // Set before the window exists: set in Load, it makes the window
+                                // anew, and on mono the new one is left without a handle.
+                                ShowInTaskbar = false;
                                 break;
                         }
 

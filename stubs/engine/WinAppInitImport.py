@@ -309,18 +309,21 @@ class SyncThread(threading.Thread):
         threading.Thread.__init__(self, name="BelraTecSync", daemon=True)
         self.stop, self.wake = threading.Event(), threading.Event()
         self.full, self.force_up, self.force_down = True, _cfg.pop("reset", False), False
-        self.connected, self.refused = None, set()
+        self.connected, self.found, self.refused = None, None, set()
 
     def run(self):
         _status(kSyncStart, {}, "Syncing...")
         try:
             while not self.stop.is_set():
-                if not self.sync_pass():
+                passed = self.sync_pass()
+                if passed is False:
                     return
-                while not (self.stop.is_set() or self.wake.is_set() or self.force_up or self.force_down
-                           or self.new_transactions()):
+                while passed and not (self.stop.is_set() or self.wake.is_set() or self.force_up or self.force_down
+                                      or self.new_transactions()):
                     if _settings(_user()[1] or {})["automaticSync"].lower() != "true":
                         self.stop.set()
+                    self.stop.wait(2)
+                if passed is None:      # offline or no sync folder: the sync goes on when they are back
                     self.stop.wait(2)
                 self.wake.clear()
         except Exception as e:
@@ -374,11 +377,14 @@ class SyncThread(threading.Thread):
             _status(kSyncInternetConnectionStatus, {"connected": str(connected).lower()},
                     "Connected" if connected else "No connection to the server: sync is stopped.", "Offline")
         if not connected:
-            return False
-        if not os.path.isdir(root):
-            _status(kSyncPointLocalFolderStatus, {"found": "false"}, "The %s folder is missing: %s" % (MY_BOX_FILES, root),
-                    "%s folder missing" % MY_BOX_FILES)
-            return False
+            return None
+        found = os.path.isdir(root)
+        if found != self.found:
+            self.found = found
+            _status(kSyncPointLocalFolderStatus, {"found": str(found).lower()}, ("The %s folder is there: %s" if found else
+                    "The %s folder is missing: %s") % (MY_BOX_FILES, root), "%s folder missing" % MY_BOX_FILES)
+        if not found:
+            return None
         self.root_level_files(root)
         jobs, force = [], self.force_up
         recorded = self.read_transactions(email, u, root)     # a full pass covers them too
