@@ -217,8 +217,8 @@ namespace BelraTec.MainUI
                         lrec.FileLock.Close();
                         lrec.FileLock = null;
                     }
-                } else {        //can't find it in the dictionary. fall back to the file path.
-                    relativePath = filePath;
+                } else {        //can't find it in the dictionary. fall back to the file's path below the sync folder.
+                    relativePath = BoxUtilObj.GetRelativePath(filePath);
                 }
 
 

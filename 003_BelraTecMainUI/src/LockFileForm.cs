@@ -272,10 +272,10 @@ namespace BelraTec.MainUI
         public bool PreventDownload { get { return this.preventDownloadCkb.Checked; } }
 
         /// <summary>
-        /// Last duration chosen in the combo, or the initial value if the combo never changed. It
-        /// is not zeroed when the expiration box is unchecked.
+        /// Last duration chosen in the combo, or the initial value if the combo never changed; 0
+        /// when the expiration box is unchecked.
         /// </summary>
-        public long Duration { get { return this._duration; } }
+        public long Duration { get { return this.expirationCkb.Checked ? this._duration : 0; } }
 
         #endregion
 
