@@ -29,7 +29,8 @@ namespace BelraTec.MainUI
 
         public void CloseBelraTec()
         {
-            BelraTecForm.IPCBelraTecForm.CloseForm(false);
+            // Like ShowBelraTec, the form is closed on its UI thread.
+            BelraTecForm.IPCBelraTecForm.Invoke(new RunDelegate(() => BelraTecForm.IPCBelraTecForm.CloseForm(false)));
         }
 
         /// <summary>

@@ -85,24 +85,33 @@ namespace BelraTec.Tests
         {
             LoggedIn((form, file) =>
             {
-                // Lock: prevent downloads, expire in one hour.
+                // Lock, preventing downloads; a duration picked and then unchecked sets no expiration.
                 Run(() => MainUITests.Call(form, "LockFile", file, IntPtr.Zero), dialog =>
                 {
                     Field<CheckBox>(dialog, "preventDownloadCkb").Checked = true;
                     Field<CheckBox>(dialog, "expirationCkb").Checked = true;
                     Field<ComboBox>(dialog, "durationCmb").SelectedIndex = 3;
+                    Field<CheckBox>(dialog, "expirationCkb").Checked = false;
                     Field<Button>(dialog, "continueBtn").PerformClick();
                 }, () => OverlayShowsLocked(file));
 
-                // Lock info shows the lock's settings in the lock dialog.
+                // Lock info shows the lock's settings in the lock dialog; Continue there changes the lock to expire in one hour.
                 bool[] shown = null;
                 Run(() => MainUITests.Call(form, "GetLockInfo", file, IntPtr.Zero), dialog =>
                 {
-                    shown = new[] { dialog is LockFileForm, Field<CheckBox>(dialog, "preventDownloadCkb").Checked,
-                        Field<CheckBox>(dialog, "expirationCkb").Checked, Field<ComboBox>(dialog, "durationCmb").SelectedIndex == 3 };
-                    Field<Button>(dialog, "cancelBtn").PerformClick();
+                    shown = new[] { dialog is LockFileForm, Field<CheckBox>(dialog, "preventDownloadCkb").Checked, Field<CheckBox>(dialog, "expirationCkb").Checked };
+                    Field<CheckBox>(dialog, "expirationCkb").Checked = true;
+                    Field<ComboBox>(dialog, "durationCmb").SelectedIndex = 3;
+                    Field<Button>(dialog, "continueBtn").PerformClick();
                 }, () => shown != null);
-                Assert.Equal(new[] { true, true, true, true }, shown);
+                Assert.Equal(new[] { true, true, false }, shown);
+                string duration = null;
+                Run(() => MainUITests.Call(form, "GetLockInfo", file, IntPtr.Zero), dialog =>
+                {
+                    duration = Field<CheckBox>(dialog, "expirationCkb").Checked ? Field<ComboBox>(dialog, "durationCmb").Text : "none";
+                    Field<Button>(dialog, "cancelBtn").PerformClick();
+                }, () => duration != null);
+                Assert.Equal("1 hour", duration);
 
                 Run(() => MainUITests.Call(form, "UnlockFile", file), dialog => { }, () => !OverlayShowsLocked(file));
 
