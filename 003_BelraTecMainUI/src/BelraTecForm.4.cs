@@ -959,11 +959,13 @@ namespace BelraTec.MainUI
             base.OnShown(e);
             if (this.startHidden)
             {
-                // On the first show a hidden start is finished here. The window is hidden, then
-                // its taskbar entry and the position saved in Load are restored for later shows.
+                // On the first show a hidden start is finished here. The taskbar entry is given
+                // back while the window still shows (on mono a window made anew while hidden is
+                // put on screen), then the window is hidden and the position saved in Load is
+                // restored for later shows.
+                this.ShowInTaskbar = true;
                 this.Visible = false;
                 this.startHidden = false;
-                this.ShowInTaskbar = true;
                 this.StartPosition = FormStartPosition.WindowsDefaultLocation;
                 this.Location = this._startupLoc;
             }
