@@ -20,7 +20,7 @@ namespace BelraTec.Tests
     /// answering: log in, auto-login and -hidden, single sign-on, log out, sync and its status,
     /// settings, force uploads and the local trash cleanup. Message boxes are answered by Answering.
     /// </summary>
-    public class LoginTests
+    public class LoginTests : IDisposable
     {
         private const string Password = "secret";
 
@@ -37,6 +37,13 @@ namespace BelraTec.Tests
                 if (Directory.Exists(folder))
                     Directory.Delete(folder, true);
             }
+        }
+
+        /// <summary>Leaves no stored session: the other classes' forms start logged out.</summary>
+        public void Dispose()
+        {
+            File.Delete(Path.Combine(s_appFolder, "SyncEngine.json"));
+            File.Delete(Path.Combine(s_appFolder, "UserInfo.xml"));
         }
 
         private static string Msg(string name)

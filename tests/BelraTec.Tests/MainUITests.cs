@@ -67,6 +67,7 @@ namespace BelraTec.Tests
                         // CloseForm leaves the Python lock with this thread; other threads (the
                         // runner's exit among them) need it while no form is open.
                         s_pyThreadState = PythonEngine.BeginAllowThreads();
+                        CloseLeftForms();
                     }
                 });
             }
@@ -75,6 +76,13 @@ namespace BelraTec.Tests
                 foreach (int pid in HelperPids().Except(helpers))
                     Kill(pid);
             }
+        }
+
+        /// <summary>Disposes the windows a test left open on the UI thread: the next one starts with none.</summary>
+        internal static void CloseLeftForms()
+        {
+            foreach (Form left in Application.OpenForms.Cast<Form>().ToList())
+                left.Dispose();
         }
 
         internal static object Get(object obj, string name)
