@@ -27,6 +27,9 @@ namespace BelraTec.Tests
             Process app = Process.Start(Path.Combine(Path.GetTempPath(), name), "30");
             try
             {
+                // Process.Start can return before the new process runs the program
+                for (int i = 0; i < 50 && !File.ReadAllText("/proc/" + app.Id + "/cmdline").Contains(name); i++)
+                    System.Threading.Thread.Sleep(100);
                 IntPtr hWnd = IntPtr.Zero;
                 RalleLinAppUtils.GetAppMainWindowHandle(name, ref hWnd);
                 Assert.Equal(new IntPtr(app.Id), hWnd);
