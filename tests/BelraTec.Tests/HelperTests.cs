@@ -40,8 +40,6 @@ namespace BelraTec.Tests
             ManualResetEvent shown = new ManualResetEvent(false), runEnded = new ManualResetEvent(false);
             s_uiWork.Add(() =>
             {
-                // The helper's Application.Exit would close what earlier tests left open.
-                MainUITests.CloseLeftForms();
                 mainFrm = new MainFrm();
                 mainFrm.Shown += (s, e) => shown.Set();
                 Application.Run(mainFrm);

@@ -78,7 +78,7 @@ namespace BelraTec.Tests
             }
         }
 
-        /// <summary>Disposes the windows a test left open on the UI thread: the next one starts with none.</summary>
+        /// <summary>Disposes the windows a test left open on the UI thread: the next form, or the helper (whose Application.Exit would close them), starts with none.</summary>
         internal static void CloseLeftForms()
         {
             foreach (Form left in Application.OpenForms.Cast<Form>().ToList())
