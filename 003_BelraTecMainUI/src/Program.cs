@@ -27,6 +27,8 @@ namespace BelraTec.MainUI
             // Named mutex that allows one running instance per session. createdNew is false when
             // another process already holds it.
             _singleInstanceMutex = new Mutex(true, "Cloud Mirror{9AEBBACF-A0F0-4085-AC5D-936B764C34FC}", out createdNew);
+            // Named mutexes are not shared between processes everywhere: a running RalleLin makes this start the second one
+            createdNew = createdNew && RalleLinAppUtils.GetOtherInstances("RalleLin").Length == 0;
 
             try
             {

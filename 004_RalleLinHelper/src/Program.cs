@@ -42,6 +42,8 @@ namespace RalleLinHelper
             // Named mutex taken at creation; isFirstInstance is false when another process already
             // owns the name.
             _singleInstanceMutex = new Mutex(true, "RalleLinHelper{3B65F629-BE75-4f9a-8C79-917196765587}", out isFirstInstance);
+            // Named mutexes are not shared between processes everywhere: a running helper makes this start the second one
+            isFirstInstance = isFirstInstance && RalleLinAppUtils.GetOtherInstances(Constants.ctApplicationName).Length == 0;
             if (isFirstInstance)
             {
                 // A first instance started with /close does nothing and exits; the mutex is

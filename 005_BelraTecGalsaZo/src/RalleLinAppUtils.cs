@@ -225,6 +225,15 @@ namespace BelraTec.GalsaZo
         }
 
         /// <summary>
+        /// The processes other than this one that run the named program.
+        /// </summary>
+        public static Process[] GetOtherInstances(String appName)
+        {
+            int currentID = Process.GetCurrentProcess().Id;
+            return Array.FindAll(Process.GetProcesses(), instance => instance.Id != currentID && IsInstanceOf(instance, appName));
+        }
+
+        /// <summary>
         /// Tries each process with this name in turn and stops at the first one that has a window;
         /// hWnd is left unchanged if none has one.
         /// </summary>
@@ -323,7 +332,7 @@ namespace BelraTec.GalsaZo
         public static void CloseApplication(String appName)
         {                       
             String name = appName;
-            Process[] processes = Process.GetProcesses();
+            Process[] processes = GetOtherInstances(name);
             foreach (Process instance in processes)
             {
                 // close it, or kill it if it does not close

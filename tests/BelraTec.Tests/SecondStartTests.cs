@@ -1,0 +1,94 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using BelraTec.GalsaZo;
+using Xunit;
+
+namespace BelraTec.Tests
+{
+    /// <summary>
+    /// A second start of RalleLin / RalleLinHelper, through the real programs run by mono in a HOME,
+    /// registry and IPC folder of their own.
+    /// </summary>
+    public class SecondStartTests
+    {
+        private static Process Start(string folder, string arguments, StringBuilder output = null)
+        {
+            ProcessStartInfo start = new ProcessStartInfo("mono", arguments);
+            start.WorkingDirectory = Path.GetDirectoryName(typeof(SecondStartTests).Assembly.Location);
+            start.UseShellExecute = false;
+            start.RedirectStandardOutput = true;
+            start.RedirectStandardError = true;
+            foreach (string name in new[] { "HOME", "MONO_REGISTRY_PATH", "TMPDIR" })
+                start.EnvironmentVariables[name] = Directory.CreateDirectory(Path.Combine(folder, name)).FullName;
+            start.EnvironmentVariables.Remove("XDG_CONFIG_HOME");
+            start.EnvironmentVariables.Remove("XDG_DATA_HOME");
+            Process process = Process.Start(start);
+            DataReceivedEventHandler read = (s, e) => { lock (process) output?.AppendLine(e.Data); };
+            process.OutputDataReceived += read;
+            process.ErrorDataReceived += read;
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            return process;
+        }
+
+        private static bool WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 300 && !condition(); i++)
+                Thread.Sleep(100);
+            return condition();
+        }
+
+        [Fact]
+        public void SecondRalleLinStartShowsTheRunningWindowAndEnds()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            var helpers = MainUITests.HelperPids();
+            StringBuilder trace = new StringBuilder();
+            Process first = Start(folder, "--trace=M:BelraTec.MainUI.ServerMethods:ShowBelraTec RalleLin.exe -hidden", trace);
+            try
+            {
+                Assert.True(WaitFor(() => File.Exists(Path.Combine(folder, "TMPDIR", "BelraTecChannel"))));
+                using (Process second = Start(folder, "RalleLin.exe"))
+                {
+                    Assert.True(second.WaitForExit(60000));
+                    Assert.Equal(0, second.ExitCode);
+                }
+                Assert.Contains("ShowBelraTec", trace.ToString());
+                Assert.Equal(new[] { first.Id }, RalleLinAppUtils.GetOtherInstances("RalleLin").Select(p => p.Id));
+            }
+            finally
+            {
+                first.Kill();
+                first.WaitForExit(10000);
+                foreach (int pid in MainUITests.HelperPids().Except(helpers))
+                    Process.GetProcessById(pid).Kill();
+            }
+        }
+
+        [Fact]
+        public void HelperCloseEndsTheRunningHelper()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Process running = Start(folder, "RalleLinHelper.exe");
+            try
+            {
+                Assert.True(WaitFor(() => File.Exists(Path.Combine(folder, "HOME", ".mono", "registry", "CurrentUser", "software", "rallelin", "values.xml"))));
+                using (Process close = Start(folder, "RalleLinHelper.exe /close"))
+                {
+                    Assert.True(close.WaitForExit(60000));
+                    Assert.Equal(0, close.ExitCode);
+                }
+                Assert.True(running.WaitForExit(10000));
+            }
+            finally
+            {
+                if (!running.HasExited)
+                    running.Kill();
+            }
+        }
+    }
+}
