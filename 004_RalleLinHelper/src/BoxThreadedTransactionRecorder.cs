@@ -43,6 +43,8 @@ namespace RalleLinHelper
             m_MainFrm = mainFrm;
             m_MultilineTransactions = String.Empty;
             _transactionRecorderThread = new Thread(new ThreadStart(doWork));
+            // A recorder still running when the helper exits (its sync folder went) does not keep the process alive
+            _transactionRecorderThread.IsBackground = true;
             _transactionRecorderThread.Start();
         }
 
@@ -302,8 +304,8 @@ namespace RalleLinHelper
 
         /// <summary>
         /// Marks the item "0" in the user registry and each ancestor below the target folder "2",
-        /// then the root key "2". Ancestors whose machine-registry value is "0" are left as they
-        /// are. Errors are logged and swallowed.
+        /// then the root key "2". Ancestors whose value there is "0" are left as they are. Errors are
+        /// logged and swallowed.
         /// </summary>
         private void UpdateRegistryOnChanged(String fullPath)
         {
@@ -326,7 +328,7 @@ namespace RalleLinHelper
                 // exception is caught below.
                 while (parentDir.ToLower() != _targetFolderPath.ToLower())
                 {
-                    if (BoxUtilObj.GetBoxMachineRegistryString("BelraTec", _lastSyncRegistryPath + BoxUtilObj.GetRelativePath(parentDir), "", "1") != "0")
+                    if (BoxUtilObj.GetBoxUserRegistryString("BelraTec", Path.Combine(_lastSyncRegistryPath, BoxUtilObj.Base64EncodeFullPath(parentDir)), "", "1") != "0")
                     {
                         BoxUtilObj.SetBoxUserRegistryString("BelraTec", Path.Combine(_lastSyncRegistryPath, BoxUtilObj.Base64EncodeFullPath(parentDir)), "", "2");
                     }
@@ -356,7 +358,7 @@ namespace RalleLinHelper
 
                 while (parentDir.ToLower() != _targetFolderPath.ToLower())
                 {
-                    if (BoxUtilObj.GetBoxMachineRegistryString("BelraTec", _lastSyncRegistryPath + BoxUtilObj.GetRelativePath(parentDir), "", "1") != "0")
+                    if (BoxUtilObj.GetBoxUserRegistryString("BelraTec", Path.Combine(_lastSyncRegistryPath, BoxUtilObj.Base64EncodeFullPath(parentDir)), "", "1") != "0")
                     {
                         BoxUtilObj.SetBoxUserRegistryString("BelraTec", Path.Combine(_lastSyncRegistryPath, BoxUtilObj.Base64EncodeFullPath(parentDir)), "", "2");
                     }
@@ -391,7 +393,7 @@ namespace RalleLinHelper
 
                 while (parentDir.ToLower() != _targetFolderPath.ToLower())
                 {
-                    if (BoxUtilObj.GetBoxMachineRegistryString("BelraTec", _lastSyncRegistryPath + BoxUtilObj.GetRelativePath(parentDir), "", "1") != "0")
+                    if (BoxUtilObj.GetBoxUserRegistryString("BelraTec", Path.Combine(_lastSyncRegistryPath, BoxUtilObj.Base64EncodeFullPath(parentDir)), "", "1") != "0")
                     {
                         BoxUtilObj.SetBoxUserRegistryString("BelraTec", Path.Combine(_lastSyncRegistryPath, BoxUtilObj.Base64EncodeFullPath(parentDir)), "", "2");
                     }
@@ -421,7 +423,7 @@ namespace RalleLinHelper
 
                 while (parentDir.ToLower() != _targetFolderPath.ToLower())
                 {
-                    if (BoxUtilObj.GetBoxMachineRegistryString("BelraTec", _lastSyncRegistryPath + BoxUtilObj.GetRelativePath(parentDir), "", "1") != "0")
+                    if (BoxUtilObj.GetBoxUserRegistryString("BelraTec", Path.Combine(_lastSyncRegistryPath, BoxUtilObj.Base64EncodeFullPath(parentDir)), "", "1") != "0")
                     {
                         BoxUtilObj.SetBoxUserRegistryString("BelraTec", Path.Combine(_lastSyncRegistryPath, BoxUtilObj.Base64EncodeFullPath(parentDir)), "", "2");
                     }

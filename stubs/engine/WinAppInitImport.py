@@ -185,8 +185,13 @@ def Shutdown():
 
 # region accounts
 def _new_user(email):
-    return {"user_id": zlib.crc32(email.encode()) & 0x7fffffff, "root": _cfg["default_location"], "suffix": "",
-            "settings": {}, "quota": QUOTA, "max_upload_size": MAX_UPLOAD_SIZE, "offset": 0}
+    """A new account; where its default folder is another account's sync folder, one of its own: "My Box Files (2)"."""
+    u = {"user_id": zlib.crc32(email.encode()) & 0x7fffffff, "root": _cfg["default_location"], "suffix": "",
+         "settings": {}, "quota": QUOTA, "max_upload_size": MAX_UPLOAD_SIZE, "offset": 0}
+    taken = [_sync_folder(other) for other in _state["users"].values()]
+    while _sync_folder(u) in taken:
+        u["suffix"] = " (%d)" % (int(u["suffix"].strip(" ()") or 1) + 1)
+    return u
 
 def _password_hash(email, password):
     return hashlib.sha256((email + "\0" + password).encode()).hexdigest()

@@ -65,7 +65,7 @@ namespace BelraTec.Tests
             return condition();
         }
 
-        private static bool Recorded(string line)
+        internal static bool Recorded(string line)
         {
             string filePath = BoxUtilObj.GetSyncFolderTransactionsFilePathOfLastLoggedInUser(null);
             return WaitFor(() => File.Exists(filePath) && Array.IndexOf(File.ReadAllLines(filePath), line) >= 0);
@@ -108,7 +108,8 @@ namespace BelraTec.Tests
             Stop(mainFrm, ended);
 
             Assert.Equal("0", SyncState(renamed));
-            Assert.Equal("2", SyncState(docs));
+            // A new folder stays "0" when a file is made in it
+            Assert.Equal("0", SyncState(docs));
             Assert.Equal("0", SyncState(oldFile));
             Assert.Equal("2", SyncState(old));
             Assert.Equal("2", SyncState(syncFolder));

@@ -10,19 +10,20 @@ using Xunit;
 namespace BelraTec.Tests
 {
     /// <summary>
-    /// A second start of RalleLin / RalleLinHelper, through the real programs run by mono in a HOME,
-    /// registry and IPC folder of their own.
+    /// RalleLin / RalleLinHelper as the real programs run by mono: a second start in a HOME, registry
+    /// and IPC folder of their own, and the helper's end when its sync folder moves.
     /// </summary>
-    public class SecondStartTests
+    public class ProgramTests
     {
+        /// <summary>Starts mono with the arguments in the install folder; with a folder, in a HOME, registry and TMPDIR made in it.</summary>
         private static Process Start(string folder, string arguments, StringBuilder output = null)
         {
             ProcessStartInfo start = new ProcessStartInfo("mono", arguments);
-            start.WorkingDirectory = Path.GetDirectoryName(typeof(SecondStartTests).Assembly.Location);
+            start.WorkingDirectory = Path.GetDirectoryName(typeof(ProgramTests).Assembly.Location);
             start.UseShellExecute = false;
             start.RedirectStandardOutput = true;
             start.RedirectStandardError = true;
-            foreach (string name in new[] { "HOME", "MONO_REGISTRY_PATH", "TMPDIR" })
+            foreach (string name in folder == null ? new string[0] : new[] { "HOME", "MONO_REGISTRY_PATH", "TMPDIR" })
                 start.EnvironmentVariables[name] = Directory.CreateDirectory(Path.Combine(folder, name)).FullName;
             start.EnvironmentVariables.Remove("XDG_CONFIG_HOME");
             start.EnvironmentVariables.Remove("XDG_DATA_HOME");
@@ -88,6 +89,37 @@ namespace BelraTec.Tests
             {
                 if (!running.HasExited)
                     running.Kill();
+            }
+        }
+
+        [Fact]
+        public void HelperEndsWhenTheSyncFolderMovesAndTheNextOneRecordsTheNewPlace()
+        {
+            string syncFolder = TestUser.Create();
+            Process helper = Start(null, "RalleLinHelper.exe");
+            try
+            {
+                Thread.Sleep(3000);
+                File.WriteAllText(Path.Combine(syncFolder, "a.txt"), "");
+                Assert.True(HelperTests.Recorded("Created////\"" + Path.Combine(syncFolder, "a.txt") + "\"////\"\"////1"));
+                // The engine moves the folder's items away and removes it, then writes the last-user file naming the new place
+                Directory.Delete(syncFolder, true);
+                Thread.Sleep(200);
+                string moved = TestUser.Create();
+                string userInfoFilePath = BoxUtilObj.GetLastLoggedInUserInfoFilePath();
+                File.WriteAllText(userInfoFilePath, File.ReadAllText(userInfoFilePath));
+                Assert.True(helper.WaitForExit(20000));
+
+                // RalleLin's watchdog starts the helper again
+                helper = Start(null, "RalleLinHelper.exe");
+                Thread.Sleep(3000);
+                File.WriteAllText(Path.Combine(moved, "b.txt"), "");
+                Assert.True(HelperTests.Recorded("Created////\"" + Path.Combine(moved, "b.txt") + "\"////\"\"////1"));
+            }
+            finally
+            {
+                if (!helper.HasExited)
+                    helper.Kill();
             }
         }
     }
