@@ -1015,9 +1015,36 @@ namespace BelraTec.MainUI
             uploadWorker.RunWorkerAsync(fullFilePath);
         }
 
+        /// <summary>
+        /// Uploads the one file e.Argument names to the user's account; a failure reply is logged.
+        /// </summary>
         private void UploadFile_DoWork(object sender, DoWorkEventArgs e)
         {
+            try
+            {
+                string fullFilePath = (string)e.Argument;
+                LogInfoEntry("BelraTecForm::UploadFile_DoWork: uploading " + fullFilePath);
+                JContainer result;
+                using (Py.GIL())
+                {
+                    result = PyBoxInvoke("UploadFile", new PyString(fullFilePath));
+                }
+                string status = (string)GetValueFromJSONContainer(result, "status");
+                if (status != "success")
+                {
+                    LogErrorEntry("BelraTecForm::UploadFile_DoWork: " + (string)GetValueFromJSONContainer(result, "code") + ": " +
+                        (string)GetValueFromJSONContainer(result, "description"));
+                    return;
+                }
 
+                lastUploadedID = (string)GetValueFromJSONContainer(result, "id");
+                lastUploadedExt = Path.GetExtension(fullFilePath);
+                lastFolderUploadedTo = (string)GetValueFromJSONContainer(result, "folder");
+            }
+            catch (Exception exp)
+            {
+                LogAndReportException(exp, "BelraTecForm::UploadFile_DoWork: ", "");
+            }
         }
 
         #endregion

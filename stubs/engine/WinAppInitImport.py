@@ -20,6 +20,7 @@ from xml.sax.saxutils import quoteattr
  kSyncLoggedOutError, kLocalEventMerged) = range(17)
 
 MY_BOX_FILES = "My Box Files"
+DEFAULT_SYNC_FOLDER = "Default Sync Folder"     # where 003 puts the files of the sync folder's top level
 DEFAULT_SETTINGS = {"automaticSync": "True", "uploadSpeedMax": "0", "downloadSpeedMax": "0", "loggingLevel": "20",
                     "uploadSpeed": "100", "downloadSpeed": "100", "useSSO": "False", "useSSL": "True"}
 QUOTA, MAX_UPLOAD_SIZE = 10 * 1024 ** 3, 5 * 1024 ** 3
@@ -595,7 +596,7 @@ def MoveSyncPoint(old_root, new_parent, progress_cb, failed_folder_cb, failed_fi
 # endregion
 
 
-# region locks and share links
+# region locks, uploads and share links
 def _item(path):
     """(email, record, sync-folder-relative path or None, path) of an item in the sync folder."""
     email, u = _user()
@@ -637,6 +638,22 @@ def GetLockInfo(path):
         return _ok(isLocked=False, isDownloadable=True, userID=-1, userName="", lockedOn="0", expireOn="0")
     return _ok(isLocked=True, isDownloadable=not lock["prevent_download"], userID=u["user_id"], userName=email,
                lockedOn=str(lock["locked_on"]), expireOn=str(lock["expire_on"]))
+
+def UploadFile(path):
+    """Puts one file into the account's server store: one of the sync folder at its own place, one from
+    outside into the folder of the top-level files (and into the sync folder, as a download would)."""
+    email, u, rel, path = _item(path)
+    if not u:
+        return _fail(*NOT_LOGGED_IN)
+    if not os.path.isfile(path):
+        return _fail("item_not_found", "%s is not a file." % path)
+    rel = rel or os.path.join(os.sep, DEFAULT_SYNC_FOLDER, os.path.basename(path))
+    for copy in (_user_folder(email, "ServerFiles") + rel, _sync_folder(u) + rel):
+        os.makedirs(os.path.dirname(copy), exist_ok=True)
+        if copy != path:
+            shutil.copy2(path, copy)
+    _log(20, "%s uploaded to %s" % (path, rel))
+    return _ok(id=str(zlib.crc32(("%s:%s" % (email, rel)).encode())), folder=os.path.dirname(rel))
 
 def GetShareLink(path):
     email, u, rel, path = _item(path)

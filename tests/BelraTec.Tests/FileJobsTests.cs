@@ -13,7 +13,7 @@ using Xunit;
 namespace BelraTec.Tests
 {
     /// <summary>
-    /// The file jobs that Explorer's menu asks for over IPC (lock, lock info, unlock, share link),
+    /// The file jobs that Explorer's menu asks for over IPC (lock, lock info, unlock, share link, upload),
     /// through BelraTecForm's methods, logged in to the engine stand-in. Their dialogs open over the
     /// form; a timer on the UI thread answers each modal one with the test's answer.
     /// </summary>
@@ -150,6 +150,28 @@ namespace BelraTec.Tests
                 // The engine's link for the file, after the configured direct-link address.
                 JObject state = JObject.Parse(File.ReadAllText(Path.Combine(BoxUtilObj.GetAppDataFolderPath(), "BelraTec", "SyncEngine.json")));
                 Assert.Equal(AppProperties.Current.BoxDirectLinkURL + "/" + state["links"][Email + ":/Docs/Plan.docx"] + "/Plan.docx", Clipboard.GetText());
+            });
+        }
+
+        [Fact]
+        public void UploadPutsAFileFromOutsideOnTheServer()
+        {
+            LoggedIn((form, file) =>
+            {
+                string folder = Path.Combine(BoxUtilObj.GetAppDataFolderPath(), "BelraTec", Email, "ServerFiles", "Default Sync Folder");
+                string outside = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
+                File.WriteAllText(outside, "notes");
+                Run(() => MainUITests.Call(form, "UploadFile", outside), dialog => { }, () => Field<string>(form, "lastUploadedID") != null);
+                Assert.Equal("notes", File.ReadAllText(Path.Combine(folder, Path.GetFileName(outside))));
+                Assert.Equal(".txt", Field<string>(form, "lastUploadedExt"));
+                Assert.Equal("/Default Sync Folder", Field<string>(form, "lastFolderUploadedTo"));
+
+                // A missing file: the engine's failure is logged, nothing reaches the server.
+                string id = Field<string>(form, "lastUploadedID");
+                MainUITests.Call(form, "UploadFile", outside + ".missing");
+                Thread.Sleep(2000);
+                Assert.Equal(new[] { Path.Combine(folder, Path.GetFileName(outside)) }, Directory.GetFiles(folder));
+                Assert.Equal(id, Field<string>(form, "lastUploadedID"));
             });
         }
 
