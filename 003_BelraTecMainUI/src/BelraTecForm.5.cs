@@ -498,8 +498,15 @@ namespace BelraTec.MainUI
         /// </summary>
         private void OpenRootSyncFolder_Click(object sender, EventArgs e)
         {
-            if (Directory.Exists(m_strSyncRootFolderPath))
-                System.Diagnostics.Process.Start(m_strSyncRootFolderPath);
+            try
+            {
+                if (Directory.Exists(m_strSyncRootFolderPath))
+                    System.Diagnostics.Process.Start(m_strSyncRootFolderPath);
+            }
+            catch (Exception ex)
+            {
+                LogAndReportException(ex, "BelraTecForm::OpenRootSyncFolder_Click: ", "");
+            }
         }
         #endregion
         #region "evt SubmitAndLogoutButton"

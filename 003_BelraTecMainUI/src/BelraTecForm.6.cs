@@ -459,6 +459,8 @@ namespace BelraTec.MainUI
                 ShutdownPython();
 
                 LogDebugEntry("BelraTecForm::CloseForm: Closing Sync.");
+                // The tray icon goes with the form
+                notifyIconBelraTec.Dispose();
                 this.Close();
             }
             finally

@@ -905,13 +905,19 @@ namespace BelraTec.MainUI
 
         private void surveyLinkLabel_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            LinkLabel.Link link = e.Link;
-            string url = link.LinkData as string;
-            if (url != null)
+            try
             {
-                Process.Start(url);
+                LinkLabel.Link link = e.Link;
+                string url = link.LinkData as string;
+                if (url != null)
+                {
+                    Process.Start(url);
+                }
             }
-
+            catch (Exception ex)
+            {
+                LogAndReportException(ex, "BelraTecForm::surveyLinkLabel_LinkClicked: ", "");
+            }
         }
 
         private void viewBoxWebSiteMenu_Click(object sender, EventArgs e)

@@ -416,7 +416,7 @@ class SyncThread(threading.Thread):
                          for n in files if not self.skipped(os.path.join(dirpath, n))]
             for dirpath, dirs, files in os.walk(remote):
                 gone = [os.path.relpath(os.path.join(dirpath, n), store) for n in dirs + files]
-                jobs += [("Deleting", r) for r in gone if not os.path.exists(os.path.join(root, r))]
+                jobs += [("Deleting", r) for r in gone if not os.path.exists(_real(os.path.join(root, r)))]
         elif os.path.isfile(local) and not self.skipped(local):
             jobs.append(("Uploading", rel))
         elif os.path.exists(remote):
@@ -440,15 +440,18 @@ class SyncThread(threading.Thread):
                 _log(40, "%s failed: %s" % (action, e))
             _status(kSyncProgress, progress)
         if conflicts:
-            rows = "".join("<tr><td>%s</td><td>%s</td></tr>" % (r, c) for r, c in conflicts)
-            _status(kSyncConflictReport, {"html": "<html><body><p>Not synced: the server has an item whose name differs "
-                                          "only in letter case.</p><table><tr><th>Item</th><th>On the server</th></tr>"
+            rows = "".join("<tr><td>%s</td><td>%s</td></tr>" % (r, c) for r, c, kept in conflicts)
+            _status(kSyncConflictReport, {"html": "<html><body><p>Not synced: items whose name on the server differs only "
+                                          "in letter case. Synced: items changed here and on the server; the server's copy "
+                                          "is kept under a new name.</p><table><tr><th>Item</th><th>On the server</th></tr>"
                                           "%s</table></body></html>" % rows})
         used = _tree_size(store)
         _status(kSyncQuotaUpdate, {}, "%s of %s used" % (_human(used), _human(int(u["quota"]))))
         _status(kSyncLastSyncedTime, {"time": "%.3f" % time.time()})
-        _status(kSyncRealSyncEnd, {"Upload Failures": str(failed["Uploading"] + failed["Deleting"] + len(conflicts)),
+        _status(kSyncRealSyncEnd, {"Upload Failures": str(failed["Uploading"] + failed["Deleting"] +
+                                                          sum(not kept for r, c, kept in conflicts)),
                                    "Download Failures": str(failed["Downloading"])})
+        u["synced_at"] = time.time()
         if (_call("GetProcessMemoryUsage") or 0) > MEMORY_LIMIT:
             _status(kReleasePrivateMemory)
 
@@ -461,9 +464,16 @@ class SyncThread(threading.Thread):
             size = os.path.getsize(local)
             clash = [n for n in (os.listdir(there) if os.path.isdir(there) else ()) if n != name and n.lower() == name.lower()]
             if clash:
-                return conflicts.append((os.path.relpath(remote, store), clash[0]))
-            if not force and os.path.isfile(remote) and filecmp.cmp(local, remote, shallow=False):
+                return conflicts.append((os.path.relpath(remote, store), clash[0], False))
+            same = os.path.isfile(remote) and filecmp.cmp(local, remote, shallow=False)
+            if same and not force:
                 return False
+            if os.path.isfile(remote) and not same and min(map(os.path.getmtime, (local, remote))) > u.get("synced_at", time.time()):
+                # changed here and on the server since the last pass: the server's copy stays, under a new name
+                kept = "%s (conflict %s)%s" % (os.path.splitext(name)[0], time.strftime("%Y-%m-%d %H-%M-%S"), os.path.splitext(name)[1])
+                shutil.copy2(remote, os.path.join(os.path.dirname(local), kept))
+                os.replace(remote, os.path.join(there, kept))
+                conflicts.append((os.path.relpath(remote, store), kept, True))
             if size > int(u["max_upload_size"]) or _tree_size(store) + size > int(u["quota"]):
                 raise OSError("%s is too large for the account" % name)
             _status(kSyncAction, {}, "Uploading " + name)

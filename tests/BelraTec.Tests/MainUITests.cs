@@ -199,6 +199,9 @@ namespace BelraTec.Tests
                         open.DialogResult = DialogResult.Yes;
                 };
                 answer.Start();
+                // The tray icon goes with the form (disposed, it leaves the tray)
+                bool trayIconGone = false;
+                ((NotifyIcon)Get(form, "notifyIconBelraTec")).Disposed += delegate { trayIconGone = true; };
                 try
                 {
                     Call(form, "ExitTrayBarMenu_Click", null, EventArgs.Empty);
@@ -210,6 +213,7 @@ namespace BelraTec.Tests
                 Assert.Null(Get(form, "m_pyAppInitModule"));
                 Assert.True((bool)Get(form, "_isFormClosed"));
                 Assert.True(form.IsDisposed);
+                Assert.True(trayIconGone);
             });
         }
     }

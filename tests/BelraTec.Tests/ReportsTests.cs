@@ -244,6 +244,7 @@ namespace BelraTec.Tests
         public void SyncAsksWhereRootLevelFilesGoAndOpensTheConflictReport()
         {
             string email = "conflict@example.com";
+            File.Delete(AppData("SyncEngine.json"));
             // A new account's sync folder is made in Documents; the server holds Report.txt, the folder report.txt.
             string syncFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "My Box Files");
             Directory.CreateDirectory(Path.Combine(syncFolder, "Docs"));
@@ -273,7 +274,54 @@ namespace BelraTec.Tests
 
                 Assert.True(asked);
                 Assert.True(File.Exists(Path.Combine(syncFolder, "Default Sync Folder", "top.txt")));
+                // The server's item whose name differs only in letter case stays
+                Assert.Equal("theirs", File.ReadAllText(AppData(email, "ServerFiles", "Docs", "Report.txt")));
             });
+        }
+
+        [Fact]
+        public void AFileChangedHereAndOnTheServerKeepsBothCopiesAndIsReported()
+        {
+            string email = "both@example.com", syncFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "My Box Files");
+            File.Delete(AppData("SyncEngine.json"));
+            string local = Path.Combine(syncFolder, "Docs", "n.txt"), server = AppData(email, "ServerFiles", "Docs", "n.txt");
+            if (Directory.Exists(syncFolder))
+                Directory.Delete(syncFolder, true);
+            Directory.CreateDirectory(Path.GetDirectoryName(local));
+            File.WriteAllText(local, "first");
+            MainUITests.WithForm(form => LoggedIn(form, email, () =>
+            {
+                // The engine's status updates reach the form through a callback that also keeps the conflict reports.
+                List<string> reports = new List<string>();
+                BelraTecForm.PyStatusUpdateCallback toForm = (BelraTecForm.PyStatusUpdateCallback)Delegate.CreateDelegate(typeof(BelraTecForm.PyStatusUpdateCallback),
+                    form, typeof(BelraTecForm).GetMethod("OnPyStatusUpdate", s_any));
+                BelraTecForm.PyStatusUpdateCallback onStatus = (code, values, description, shortDescription) =>
+                {
+                    if (code == (int)PyStatusUpdateType.kSyncConflictReport)
+                        lock (reports) reports.Add(values);
+                    toForm(code, values, description, shortDescription);
+                };
+                using (Py.GIL())
+                    ((PyObject)MainUITests.Get(form, "m_pyAppInitModule")).InvokeMethod("SetStatusUpdateCallback", PyObject.FromManagedObject(onStatus)).Dispose();
+
+                Assert.True(Pump(() => File.Exists(server)));
+                Thread.Sleep(3000);
+                File.WriteAllText(server, "theirs");
+                File.WriteAllText(local, "mine");
+                MainUITests.Call(form, "ClearLocalTreeCache");
+                Answering(open =>
+                {
+                    if (open is RalleLinReport)
+                        open.Close();
+                    return true;
+                }, () => Assert.True(Pump(() => { lock (reports) return reports.Count > 0; })));
+
+                string kept = Path.GetFileName(Directory.GetFiles(Path.GetDirectoryName(server), "n (conflict *).txt").Single());
+                Assert.Contains("<td>" + Path.Combine("Docs", "n.txt") + "</td><td>" + kept + "</td>", reports.Single());
+                Assert.Equal("mine", File.ReadAllText(server));
+                Assert.Equal("theirs", File.ReadAllText(Path.Combine(Path.GetDirectoryName(server), kept)));
+                Assert.Equal("theirs", File.ReadAllText(Path.Combine(Path.GetDirectoryName(local), kept)));
+            }));
         }
 
         [Fact]
