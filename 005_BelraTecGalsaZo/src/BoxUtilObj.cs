@@ -110,14 +110,16 @@ namespace BelraTec.GalsaZo
                 }
                 if (!bOnlyLog)
                 {
+                    // Keyed by the text as LoadExceptionReports reads it back (XML reads each line end as "\n")
+                    string key = message.Replace("\r\n", "\n").Replace('\r', '\n');
                     lock (s_lockExceptionReports)
                     {
                         BoxErrorReportData report;
-                        if (!s_mapExceptionReports.TryGetValue(message, out report))
+                        if (!s_mapExceptionReports.TryGetValue(key, out report))
                         {
                             report = new BoxErrorReportData();
                             report.m_strErrorMessage = message;
-                            s_mapExceptionReports[message] = report;
+                            s_mapExceptionReports[key] = report;
                         }
                         report.m_longErrorCount++;
                     }

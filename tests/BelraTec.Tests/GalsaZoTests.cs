@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Xml;
+using System.Xml.Serialization;
 using BelraTec.GalsaZo;
 using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
@@ -105,15 +107,28 @@ namespace BelraTec.Tests
         public void ExceptionReportQueueSurvivesSaveAndLoad()
         {
             string reportsFile = Path.Combine(BoxUtilObj.GetAppDataFolderPath(), "BelraTec", "ExceptionReports.xml");
-            BoxUtilObj.LogAndReportException(null, new Exception("queued once"), "T: ", "", typeof(GalsaZoTests).Assembly, "", false);
+            Exception queued;
+            try
+            {
+                throw new InvalidOperationException("queued " + Guid.NewGuid());
+            }
+            catch (Exception e)
+            {
+                queued = e;
+            }
+            BoxUtilObj.LogAndReportException(null, queued, "T: ", "", typeof(GalsaZoTests).Assembly, "", false);
             BoxUtilObj.LogAndReportException(null, new Exception("only logged"), "T: ", "", typeof(GalsaZoTests).Assembly, "", true);
             BoxUtilObj.SaveExceptionReports();
-            File.WriteAllText(reportsFile, File.ReadAllText(reportsFile).Replace("queued once", "queued twice"));
+            // The saved record counts it five times; the same exception after loading counts on that record.
+            File.WriteAllText(reportsFile, File.ReadAllText(reportsFile).Replace("<m_longErrorCount>1</m_longErrorCount>", "<m_longErrorCount>5</m_longErrorCount>"));
             BoxUtilObj.LoadExceptionReports();
+            BoxUtilObj.LogAndReportException(null, queued, "T: ", "", typeof(GalsaZoTests).Assembly, "", false);
             BoxUtilObj.SaveExceptionReports();
-            string saved = File.ReadAllText(reportsFile);
-            Assert.Contains("queued twice", saved);
-            Assert.DoesNotContain("only logged", saved);
+            BoxErrorReportData[] saved;
+            using (FileStream file = File.OpenRead(reportsFile))
+                saved = (BoxErrorReportData[])new XmlSerializer(typeof(BoxErrorReportData[])).Deserialize(file);
+            Assert.Equal(6, Array.FindAll(saved, r => r.m_strErrorMessage.Contains(queued.Message)).Single().m_longErrorCount);
+            Assert.DoesNotContain(saved, r => r.m_strErrorMessage.Contains("only logged"));
         }
     }
 }
