@@ -468,9 +468,10 @@ class SyncThread(threading.Thread):
             same = os.path.isfile(remote) and filecmp.cmp(local, remote, shallow=False)
             if same and not force:
                 return False
-            if os.path.isfile(remote) and not same and min(map(os.path.getmtime, (local, remote))) > u.get("synced_at", time.time()):
+            if not same and os.path.isfile(remote) and min(map(os.path.getmtime, (local, remote))) > u.get("synced_at", time.time()):
                 # changed here and on the server since the last pass: the server's copy stays, under a new name
-                kept = "%s (conflict %s)%s" % (os.path.splitext(name)[0], time.strftime("%Y-%m-%d %H-%M-%S"), os.path.splitext(name)[1])
+                stem, ext = os.path.splitext(name)
+                kept = "%s (conflict %s)%s" % (stem, time.strftime("%Y-%m-%d %H-%M-%S"), ext)
                 shutil.copy2(remote, os.path.join(os.path.dirname(local), kept))
                 os.replace(remote, os.path.join(there, kept))
                 conflicts.append((os.path.relpath(remote, store), kept, True))

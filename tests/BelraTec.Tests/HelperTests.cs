@@ -56,7 +56,7 @@ namespace BelraTec.Tests
             Assert.True(ended.WaitOne(20000));
         }
 
-        private static bool WaitFor(Func<bool> condition)
+        internal static bool WaitFor(Func<bool> condition)
         {
             for (int i = 0; i < 100 && !condition(); i++)
             {

@@ -114,7 +114,7 @@ namespace BelraTec.Tests
             return pids;
         }
 
-        private static void Kill(int pid)
+        internal static void Kill(int pid)
         {
             try
             {

@@ -36,13 +36,6 @@ namespace BelraTec.Tests
             return process;
         }
 
-        private static bool WaitFor(Func<bool> condition)
-        {
-            for (int i = 0; i < 300 && !condition(); i++)
-                Thread.Sleep(100);
-            return condition();
-        }
-
         [Fact]
         public void SecondRalleLinStartShowsTheRunningWindowAndEnds()
         {
@@ -52,7 +45,7 @@ namespace BelraTec.Tests
             Process first = Start(folder, "--trace=M:BelraTec.MainUI.ServerMethods:ShowBelraTec RalleLin.exe -hidden", trace);
             try
             {
-                Assert.True(WaitFor(() => File.Exists(Path.Combine(folder, "TMPDIR", "BelraTecChannel"))));
+                Assert.True(HelperTests.WaitFor(() => File.Exists(Path.Combine(folder, "TMPDIR", "BelraTecChannel"))));
                 using (Process second = Start(folder, "RalleLin.exe"))
                 {
                     Assert.True(second.WaitForExit(60000));
@@ -66,7 +59,7 @@ namespace BelraTec.Tests
                 first.Kill();
                 first.WaitForExit(10000);
                 foreach (int pid in MainUITests.HelperPids().Except(helpers))
-                    Process.GetProcessById(pid).Kill();
+                    MainUITests.Kill(pid);
             }
         }
 
@@ -77,7 +70,7 @@ namespace BelraTec.Tests
             Process running = Start(folder, "RalleLinHelper.exe");
             try
             {
-                Assert.True(WaitFor(() => File.Exists(Path.Combine(folder, "HOME", ".mono", "registry", "CurrentUser", "software", "rallelin", "values.xml"))));
+                Assert.True(HelperTests.WaitFor(() => File.Exists(Path.Combine(folder, "HOME", ".mono", "registry", "CurrentUser", "software", "rallelin", "values.xml"))));
                 using (Process close = Start(folder, "RalleLinHelper.exe /close"))
                 {
                     Assert.True(close.WaitForExit(60000));
