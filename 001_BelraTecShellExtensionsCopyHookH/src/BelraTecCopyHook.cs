@@ -142,12 +142,13 @@ namespace BelraTec.ShellExtensions.CopyHookHandler
                         }
                         else
                         {
-                            // The first item of a multi-item move prompts; items within the
-                            // following 10 seconds or under the same path do not ask again.
-                            if (!IsChainedAction(pszSrcFile))
+                            // The first item of a multi-item move out of the sync folder prompts;
+                            // such items within the following 10 seconds or under the same path do
+                            // not ask again. Moves elsewhere do not count towards a chain.
+                            if ((pszSrcFile.StartsWith(l_strRalleLinFolderPathPlusSeparator, true, System.Globalization.CultureInfo.CurrentCulture) || pszSrcFile == l_strRalleLinFolderPath)
+                                && !(pszDestFile.StartsWith(l_strRalleLinFolderPathPlusSeparator, true, System.Globalization.CultureInfo.CurrentCulture) || pszDestFile == l_strRalleLinFolderPath))
                             {
-                                if ((pszSrcFile.StartsWith(l_strRalleLinFolderPathPlusSeparator, true, System.Globalization.CultureInfo.CurrentCulture) || pszSrcFile == l_strRalleLinFolderPath)
-                                    && !(pszDestFile.StartsWith(l_strRalleLinFolderPathPlusSeparator, true, System.Globalization.CultureInfo.CurrentCulture) || pszDestFile == l_strRalleLinFolderPath))
+                                if (!IsChainedAction(pszSrcFile))
                                 {
                                     // Cancel only on an explicit No; silent operations always
                                     // proceed.
@@ -193,12 +194,12 @@ namespace BelraTec.ShellExtensions.CopyHookHandler
                     }
                     else
                     {
-                        if (!IsChainedAction(pszSrcFile))
+                        // Only deletes inside the sync tree count towards a chain. Cancel only
+                        // when an interactive user answers No for an item inside the sync tree.
+                        if ((pszSrcFile.StartsWith(l_strRalleLinFolderPathPlusSeparator, true, System.Globalization.CultureInfo.CurrentCulture) || pszSrcFile == l_strRalleLinFolderPath)
+                            && !IsChainedAction(pszSrcFile))
                         {
-                            // Cancel only when an interactive user answers No for an item inside
-                            // the sync tree.
-                            if ((pszSrcFile.StartsWith(l_strRalleLinFolderPathPlusSeparator, true, System.Globalization.CultureInfo.CurrentCulture) || pszSrcFile == l_strRalleLinFolderPath)
-                                && (!bSilent && MessageBox.Show(string.Format("'{0}' will be deleted from both your local computer and your Box account. Are you sure you want to continue?", new DirectoryInfo(pszSrcFile).Name), GalsaZo.BoxUtilObj.s_strBelraTecAppName, MessageBoxButtons.YesNo, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1, MessageBoxOptions.ServiceNotification) == DialogResult.No))
+                            if ((!bSilent && MessageBox.Show(string.Format("'{0}' will be deleted from both your local computer and your Box account. Are you sure you want to continue?", new DirectoryInfo(pszSrcFile).Name), GalsaZo.BoxUtilObj.s_strBelraTecAppName, MessageBoxButtons.YesNo, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1, MessageBoxOptions.ServiceNotification) == DialogResult.No))
                             {
                                 return ((uint)eCOPYCALLBACK_STATUS.IDCANCEL);
                             }
@@ -244,7 +245,8 @@ namespace BelraTec.ShellExtensions.CopyHookHandler
             string strPath = path.ToLower();
             if (_lastChainedActionCheckTime.Ticks + maxCacheTime >= DateTime.Now.Ticks)
                 result = true;
-            else if (!String.IsNullOrEmpty(_lastChainedActionPath) && strPath.StartsWith(_lastChainedActionPath))
+            else if (!String.IsNullOrEmpty(_lastChainedActionPath) &&
+                     (strPath == _lastChainedActionPath || strPath.StartsWith(_lastChainedActionPath + Path.DirectorySeparatorChar)))
                 result = true;
             else _lastChainedActionPath = strPath;
 

@@ -59,8 +59,9 @@ namespace BelraTec.ShellExtensions.OverlayIcon
                 Int32 iiconFileByteCount = iconEncoding.GetByteCount(strIcoFile);
                 byte[] iconFilenameAsByteArray = iconEncoding.GetBytes(strIcoFile);
 
-                // Last 2 bytes are Unicode terminators, unlike ansi
-                if ((iconFilenameAsByteArray.Length + 2) < iconFileBufferSize)
+                // Last 2 bytes are Unicode terminators, unlike ansi; the shell gives the buffer's
+                // size in characters
+                if ((iconFilenameAsByteArray.Length + 2) <= iconFileBufferSize * 2)
                 {
                     for (int i = 0; i < iconFilenameAsByteArray.Length; i++)
                     {
@@ -68,6 +69,13 @@ namespace BelraTec.ShellExtensions.OverlayIcon
                     }
                     Marshal.WriteByte(iconFileBuffer, iconFilenameAsByteArray.Length, (byte)'\0');
                     Marshal.WriteByte(iconFileBuffer, iconFilenameAsByteArray.Length + 1, (byte)'\0');
+                }
+                else
+                {
+                    // The path does not fit: no icon file is handed back
+                    iconIndex = 0;
+                    flags = 0;
+                    return 1;
                 }
 
 

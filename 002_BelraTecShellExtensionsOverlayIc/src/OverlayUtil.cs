@@ -76,13 +76,13 @@ namespace BelraTec.ShellExtensions.OverlayIcon
         /// </summary>
         internal static bool IsFileLocked(string filePath)
 		{
-			// The emptiness check runs on the combined path, which still holds "LockedItems" after
-			// the combine.
-			string lockedItemsRegistryEntry = Path.Combine(BoxUtilObj.GetUserDataRegistryPathOfLastLoggedInUser(), "LockedItems");
-            if (string.IsNullOrEmpty(lockedItemsRegistryEntry))
+			// Without a last user's data path there is nothing to look up.
+			string userDataRegistryPath = BoxUtilObj.GetUserDataRegistryPathOfLastLoggedInUser();
+            if (string.IsNullOrEmpty(userDataRegistryPath))
             {
                 return false;
             }
+			string lockedItemsRegistryEntry = Path.Combine(userDataRegistryPath, "LockedItems");
             return (0 != BoxUtilObj.GetBoxUserRegistryDWORD("BelraTec", Path.Combine(lockedItemsRegistryEntry, BelraTec.GalsaZo.BoxUtilObj.Base64EncodeFullPath(filePath)), "locked", 0));
 		}
 	}

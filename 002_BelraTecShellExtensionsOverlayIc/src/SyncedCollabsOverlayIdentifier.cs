@@ -48,7 +48,7 @@ namespace BelraTec.ShellExtensions.OverlayIcon
 
         /// <summary>
         /// Writes the icon path as a null-terminated UTF-16 string into the shell's buffer;
-        /// iconFileBufferSize is treated as a byte count.
+        /// iconFileBufferSize is the buffer's size in characters.
         /// </summary>
         public int GetOverlayInfo(IntPtr iconFileBuffer, int iconFileBufferSize, out int iconIndex, out uint flags)
         {
@@ -64,8 +64,9 @@ namespace BelraTec.ShellExtensions.OverlayIcon
                 Int32 iiconFileByteCount = iconEncoding.GetByteCount(strIcoFile);
                 byte[] iconFilenameAsByteArray = iconEncoding.GetBytes(strIcoFile);
 
-                // Last 2 bytes are Unicode terminators, unlike ansi
-                if ((iconFilenameAsByteArray.Length + 2) < iconFileBufferSize)
+                // Last 2 bytes are Unicode terminators, unlike ansi; the shell gives the buffer's
+                // size in characters
+                if ((iconFilenameAsByteArray.Length + 2) <= iconFileBufferSize * 2)
                 {
                     for (int i = 0; i < iconFilenameAsByteArray.Length; i++)
                     {
@@ -73,6 +74,13 @@ namespace BelraTec.ShellExtensions.OverlayIcon
                     }
                     Marshal.WriteByte(iconFileBuffer, iconFilenameAsByteArray.Length, (byte)'\0');
                     Marshal.WriteByte(iconFileBuffer, iconFilenameAsByteArray.Length + 1, (byte)'\0');
+                }
+                else
+                {
+                    // The path does not fit: no icon file is handed back
+                    iconIndex = 0;
+                    flags = 0;
+                    return 1;
                 }
 
 
@@ -150,8 +158,9 @@ namespace BelraTec.ShellExtensions.OverlayIcon
                 Int32 iiconFileByteCount = iconEncoding.GetByteCount(strIcoFile);
                 byte[] iconFilenameAsByteArray = iconEncoding.GetBytes(strIcoFile);
 
-                // Last 2 bytes are Unicode terminators, unlike ansi
-                if ((iconFilenameAsByteArray.Length + 2) < iconFileBufferSize)
+                // Last 2 bytes are Unicode terminators, unlike ansi; the shell gives the buffer's
+                // size in characters
+                if ((iconFilenameAsByteArray.Length + 2) <= iconFileBufferSize * 2)
                 {
                     for (int i = 0; i < iconFilenameAsByteArray.Length; i++)
                     {
@@ -159,6 +168,13 @@ namespace BelraTec.ShellExtensions.OverlayIcon
                     }
                     Marshal.WriteByte(iconFileBuffer, iconFilenameAsByteArray.Length, (byte)'\0');
                     Marshal.WriteByte(iconFileBuffer, iconFilenameAsByteArray.Length + 1, (byte)'\0');
+                }
+                else
+                {
+                    // The path does not fit: no icon file is handed back
+                    iconIndex = 0;
+                    flags = 0;
+                    return 1;
                 }
 
 

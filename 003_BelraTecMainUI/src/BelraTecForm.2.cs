@@ -526,7 +526,7 @@ namespace BelraTec.MainUI
                             // key or a value that does not parse throws, and the update is only
                             // logged.
                             Dictionary<string, string> syncActionAttributes = JsonConvert.DeserializeObject<Dictionary<string, string>>(statusUpdate.statusValues);
-                            double dProgressPercentage = Double.Parse(syncActionAttributes["progress"]);
+                            double dProgressPercentage = Double.Parse(syncActionAttributes["progress"], System.Globalization.CultureInfo.InvariantCulture);
                             // The percentage is scaled to the bar's range and rounded, and values
                             // above 100% are held at Maximum. Example: 42.5% on a 0..100 bar gives
                             // 43. The label keeps two decimals, "42.50%".
@@ -578,7 +578,7 @@ namespace BelraTec.MainUI
                             Dictionary<string, string> lastModTime = JsonConvert.DeserializeObject<Dictionary<string, string>>(statusUpdate.statusValues);
                             // The engine sends seconds, possibly fractional. They are rounded to
                             // whole seconds, so 12.6 becomes 13.
-                            long unixModTimeStamp = (long)Math.Round(Double.Parse(lastModTime["time"]));
+                            long unixModTimeStamp = (long)Math.Round(Double.Parse(lastModTime["time"], System.Globalization.CultureInfo.InvariantCulture));
                             DateTime dateModTime = GalsaZo.BoxUtilObj.FromUnixTime(unixModTimeStamp);
 
                             string txtLastSyncTime = String.Format("(last changed: {0} {1})", dateModTime.ToShortDateString(), dateModTime.ToLongTimeString());

@@ -60,9 +60,10 @@ namespace BelraTec.MainUI
             // field holds once the dialog closes.
             _folderForRootFolderFilesPath = Path.Combine( m_strSyncRootFolderPath, "Default Sync Folder" );
 
-            RootLevelFilesForm2 dlg = new RootLevelFilesForm2();
-
-            dlg.ShowDialog();
+            using (RootLevelFilesForm2 dlg = new RootLevelFilesForm2())
+            {
+                dlg.ShowDialog();
+            }
         }
 
         string OnFolderForRootFolderFiles(string rootFolderPath, string fileNames)
@@ -132,9 +133,9 @@ namespace BelraTec.MainUI
             {
                 // LIKE with % on both sides matches any Tag that contains this text, e.g.
                 // "\\.\PHYSICALDRIVE0".
-                ManagementObjectSearcher mbs = new ManagementObjectSearcher("select * from Win32_PhysicalMedia where Tag like '%PHYSICALDRIVE0%'");
-
-                foreach (ManagementObject mo in mbs.Get())
+                using (ManagementObjectSearcher mbs = new ManagementObjectSearcher("select * from Win32_PhysicalMedia where Tag like '%PHYSICALDRIVE0%'"))
+                using (ManagementObjectCollection results = mbs.Get())
+                foreach (ManagementObject mo in results)
                 {
 
                     if (mo["SerialNumber"] != null)
@@ -144,9 +145,9 @@ namespace BelraTec.MainUI
                 if (string.IsNullOrEmpty(id))
                 {
                     // On a machine with several processors, their IDs are concatenated.
-                    mbs = new ManagementObjectSearcher("select * from Win32_Processor");
-
-                    foreach (ManagementObject mo in mbs.Get())
+                    using (ManagementObjectSearcher mbs = new ManagementObjectSearcher("select * from Win32_Processor"))
+                    using (ManagementObjectCollection results = mbs.Get())
+                    foreach (ManagementObject mo in results)
                     {
                         if (mo["ProcessorId"] != null)
                             id += mo["ProcessorId"].ToString();

@@ -737,7 +737,7 @@ namespace BelraTec.MainUI
             {
                 LogInfoEntry("BelraTecForm::SubmitAndLogoutButton_Click: Already logged in. So we try to logout. First disable timers.");
                 // The button is disabled first so a second click cannot start another logout while
-                // this one runs. Re-enabling it is left to the logged-out UI state.
+                // this one runs. Re-enabling it is left to the logged-out UI state, or to a failure.
                 SubmitAndLogoutButton.Enabled = false;
                 try
                 {
@@ -751,6 +751,8 @@ namespace BelraTec.MainUI
                 {
                     LogAndReportException(ex, "BelraTecForm::SubmitAndLogoutButton_Click: "
                         , "");
+                    // The button comes back so the user can try the logout again.
+                    SubmitAndLogoutButton.Enabled = true;
                 }
             }
             else

@@ -369,12 +369,12 @@ namespace BelraTec.MainUI
                 string[] as_part = a.Split('.');
                 string[] bs_part = b.Split('.');
 
-                // The loop runs over the parts of a. The first part that differs decides the
-                // result.
-                for (int i = 0; i < as_part.Length; i++)
+                // The loop runs over the parts of the longer version, a missing part counting as
+                // 0, so "4.0" is older than "4.0.5". The first part that differs decides the result.
+                for (int i = 0; i < Math.Max(as_part.Length, bs_part.Length); i++)
                 {
-                    int avalue = int.Parse(as_part[i]);
-                    int bvalue = int.Parse(bs_part[i]);
+                    int avalue = (i < as_part.Length) ? int.Parse(as_part[i]) : 0;
+                    int bvalue = (i < bs_part.Length) ? int.Parse(bs_part[i]) : 0;
 
                     if (avalue < bvalue) return true;
                     if (avalue > bvalue) return false;

@@ -159,8 +159,14 @@ namespace BelraTec.MainUI
 
             BgWork.RunWorkerAsync(new BlockingSynchronizerWorkRec(ev, new SynchronizerWorkRec(doWorkProc, new DoWorkEventArgs(doWorkArgs))));
             // This returns false when the wait times out. The work keeps running in the background
-            // regardless, and workCompleteProc still fires when it ends.
-            return ev.WaitOne(milliSecondsWaitDuration);            
+            // regardless, and workCompleteProc still fires when it ends; the event is closed only
+            // once the work has set it.
+            bool workComplete = ev.WaitOne(milliSecondsWaitDuration);
+            if (workComplete)
+            {
+                ev.Close();
+            }
+            return workComplete;
         }
 
         private void LockFileDoWork(object sender, DoWorkEventArgs e)
@@ -597,7 +603,9 @@ namespace BelraTec.MainUI
                         try
                         {
                             // topath holds the last file copied at this point, the locked-files
-                            // cache. The database and journal copies stay in the logs folder.
+                            // cache; the database and journal copies go too.
+                            File.Delete(Path.Combine(_logsFolder, Path.GetFileName(s_strBelraTecDatabasePath)));
+                            File.Delete(Path.Combine(_logsFolder, Path.GetFileName(s_strBelraTecDatabasePath + @"-journal")));
                             File.Delete(topath);
                         }
                         catch (Exception ex)

@@ -364,8 +364,8 @@ namespace BelraTec.MainUI
             this.SyncTabPicture.TabIndex = 32;
             this.SyncTabPicture.TabStop = false;
             this.SyncTabPicture.Click += new System.EventHandler(this.SyncTabPicture_Click);
-            this.SyncTabPicture.MouseEnter += new System.EventHandler(this.HelpTabLabel_MouseLeave);
-            this.SyncTabPicture.MouseLeave += new System.EventHandler(this.HelpTabLabel_MouseLeave);
+            this.SyncTabPicture.MouseEnter += new System.EventHandler(this.SyncTabPicture_MouseEnter);
+            this.SyncTabPicture.MouseLeave += new System.EventHandler(this.SyncTabPicture_MouseLeave);
             // 
             // SettingsTabPicture
             // 

@@ -190,7 +190,7 @@ namespace BelraTec.MainUI
                                     if (String.IsNullOrEmpty(failMsg)) 
                                     {   failMsg = (string)GetValueFromJSONContainer(jsonObject, "description");    }
                                     if (String.IsNullOrEmpty(failMsg)) 
-                                    {   failMsg = (string)GetValueFromJSONContainer(jsonObject, "code");   }
+                                    {   failMsg = Convert.ToString(GetValueFromJSONContainer(jsonObject, "code"));   }
                                     if (String.IsNullOrEmpty(failMsg)) 
                                     {   failMsg = jvalue;   }
 

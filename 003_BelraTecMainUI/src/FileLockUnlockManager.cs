@@ -108,6 +108,17 @@ namespace BelraTec.MainUI
                     }
                 }
             }
+            /// <System.summary>
+            /// Stops a pending retry, so a record no longer tracked opens no handle later
+            /// </System.summary>
+            public void StopLockTimer()
+            {
+                if (_lockTimer != null)
+                {
+                    _lockTimer.Enabled = false;
+                }
+            }
+
             private void _lockTimer_Tick(object sender, EventArgs e)
             {
                 // Stops the timer before retrying; a further failure re-enables it with a longer
@@ -135,6 +146,7 @@ namespace BelraTec.MainUI
 
             foreach (KeyValuePair<string, FileLockRec> fileRec in _lockedFiles)
             {
+                fileRec.Value.StopLockTimer();
                 if (fileRec.Value.FileLock != null)
                 {
                     fileRec.Value.FileLock.Close();
@@ -211,6 +223,7 @@ namespace BelraTec.MainUI
 
                     relativePath = lrec.BoxRelativePath;
                     _lockedFiles.Remove(filePathKey);
+                    lrec.StopLockTimer();
 
                     if (lrec != null && lrec.FileLock != null)
                     {
@@ -297,9 +310,12 @@ namespace BelraTec.MainUI
             {
                 try
                 {
-                    // Reopens handles for all records, including files the current user holds the
-                    // lock on, which LockFile skipped.
-                    fileRec.LockFile(fileRec.FilePath);
+                    // Reopens handles for the records locked by other users; files the current
+                    // user holds the lock on stay open for that user's edits, as in LockFile.
+                    if (fileRec.LockOwnerID != _userID)
+                    {
+                        fileRec.LockFile(fileRec.FilePath);
+                    }
                 }
                 catch
                 {

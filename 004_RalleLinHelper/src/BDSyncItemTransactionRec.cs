@@ -201,12 +201,13 @@ namespace RalleLinHelper
             if(obj is BDSyncItemTransactionRec)
             {
                 BDSyncItemTransactionRec syncFolderTransaction = (BDSyncItemTransactionRec) obj;
-                // ItemType is left out of this comparison, and the == operator compares paths by
+                // The same fields as the typed overload, and the == operator compares paths by
                 // exact case. GetHashCode is not overridden, so hash-based collections cannot rely
                 // on this equality.
                 isEqual = (_opType == syncFolderTransaction._opType &&
                             _srcPath == syncFolderTransaction._srcPath &&
-                            _dstPath == syncFolderTransaction._dstPath);
+                            _dstPath == syncFolderTransaction._dstPath &&
+                            _itemType == syncFolderTransaction._itemType);
             }
 
             return isEqual;

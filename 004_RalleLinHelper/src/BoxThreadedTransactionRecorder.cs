@@ -126,8 +126,8 @@ namespace RalleLinHelper
                         m_MainFrm.HandleFolderMonitoringError(exc, "BoxThreadedTransactionRecorder::doWork(): ");
                     }
 
-                    // Two attempts per chunk. After the second failure, the outer loop reopens the
-                    // file at the same i, so a path that keeps failing makes it keep retrying.
+                    // Two attempts per chunk. After the second failure the rest of this pass is
+                    // given up, so a path that keeps failing does not hold up later records or a stop.
                     int numberOfRetries = 2;
                     int balance = 0;
                     while (balance < numberOfRetries)
@@ -190,9 +190,11 @@ namespace RalleLinHelper
                                                     {
                                                         if (BoxUtilObj.PDF_SNC2020_delete_handling(transactionItemPath))
                                                         {
-                                                            // already selected item is a PDF snc file
-                                                            if ((transactions[i].timeout == 0) ||
-                                                                 (transactions[i].timeout > currentTime))
+                                                            // already selected item is a PDF snc file; the final
+                                                            // pass after a stop records it at once
+                                                            if (index == 0 &&
+                                                                ((transactions[i].timeout == 0) ||
+                                                                 (transactions[i].timeout > currentTime)))
                                                             {
                                                                 // Just re-queue it if it's a .PDF/.SNC2020 (until new time-out is reached)
                                                                 if (transactions[i].timeout == 0)
@@ -261,6 +263,8 @@ namespace RalleLinHelper
                                 {
                                     BoxUtilObj.LogAndReportException(m_BoxLogger, exc, "BoxThreadedTransactionRecorder::doWork: ", "error when processing transactions", typeof(BoxThreadedLogger).Assembly, "", true);
                                     exceptionOccurredWhileWritingToFile = true;
+                                    // The record that failed is skipped, so it is not tried again forever
+                                    ++i;
                                 }
                             }
 
@@ -278,6 +282,10 @@ namespace RalleLinHelper
                             BoxUtilObj.LogAndReportException(m_BoxLogger, exc, "BoxThreadedTransactionRecorder::doWork: ", "Error when writing the transactions to the file. Will try again.", typeof(BoxThreadedLogger).Assembly, "", true);
                             Thread.Sleep(1000);
                             ++balance;
+                            if (balance == numberOfRetries)
+                            {
+                                i = transactions.Count;
+                            }
                         }
                     }
                 }

@@ -396,7 +396,9 @@ namespace RalleLinHelper
                         _targetParentFolderWatcher.Path = System.IO.Path.GetDirectoryName(targetPath);
                         _targetParentFolderWatcher.Filter = System.IO.Path.GetFileName(targetPath);
                         _targetParentFolderWatcher.NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName;
-                        // add trace hooks
+                        // add trace hooks, once however often the path is set
+                        _targetParentFolderWatcher.Deleted -= new FileSystemEventHandler(TargetParentFolderWatcherOnNotify);
+                        _targetParentFolderWatcher.Renamed -= new RenamedEventHandler(TargetParentFolderWatcherOnNotify);
                         _targetParentFolderWatcher.Deleted += new FileSystemEventHandler(TargetParentFolderWatcherOnNotify);
                         _targetParentFolderWatcher.Renamed += new RenamedEventHandler(TargetParentFolderWatcherOnNotify);
                         _targetParentFolderWatcher.EnableRaisingEvents = true;
@@ -716,7 +718,9 @@ namespace RalleLinHelper
                 {
                     try
                     {
-                        mainFrmSyncContext.Send(new SendOrPostCallback(
+                        // Posted, not sent: the recorder thread calls this, and a form thread that
+                        // waits for that thread to end must not wait for it in turn
+                        mainFrmSyncContext.Post(new SendOrPostCallback(
                                                     (err) =>
                                                         {
                                                             _targetFolderSetTimer.Interval = 10000;

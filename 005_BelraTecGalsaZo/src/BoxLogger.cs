@@ -58,6 +58,10 @@ namespace BelraTec.GalsaZo
         // Initialization flag
         private bool m_bInitialized = false;
 
+        // The en-US culture gives the date and time strings, and so the daily file name, one
+        // stable format without changing the culture of the thread that logs.
+        private static readonly CultureInfo s_logCulture = new CultureInfo("en-US");
+
         #endregion Private members
 
         #region Private Defines
@@ -253,7 +257,8 @@ namespace BelraTec.GalsaZo
         public void LogEntry(LoggingLevels logLevel, string logData,
             DateTime timeLogged, bool bAddPrefix = true)
         {
-            if (!m_bInitialized)
+            // Entries below the current logging level are not written.
+            if (!m_bInitialized || logLevel < m_enumLogLevel)
             {
                 return;
             }
@@ -263,17 +268,13 @@ namespace BelraTec.GalsaZo
             {
                 try
                 {
-                    // Fixing the culture to en-US makes the date and time strings, and so the
-                    // daily file name, come out in one stable format.
-                    Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
-
                     // Without the prefix the raw text is written as given; with it, level, date,
                     // time with milliseconds and thread ID are added.
                     string entry = logData;
                     if (bAddPrefix)
                     {
                         logData = ThreadIDStr() + logData;
-                        string strTimeString = timeLogged.ToLongTimeString();
+                        string strTimeString = timeLogged.ToString("T", s_logCulture);
                         string strMillisecondString = "." + timeLogged.Millisecond;
 
                         // add the milliseconds
@@ -299,8 +300,8 @@ namespace BelraTec.GalsaZo
                         // Entry shape: [LEVEL]:date;time;{threadId} message.
                         entry = 
                             String.Format("[{0}]:{1};{2};{3}", 
-                                logLevel.ToString().ToUpper(),
-                                timeLogged.ToShortDateString(), strTimeString,
+                                logLevel.ToString().ToUpper(s_logCulture),
+                                timeLogged.ToString("d", s_logCulture), strTimeString,
                                 logData);
 
                     }
@@ -310,13 +311,14 @@ namespace BelraTec.GalsaZo
 
                     // Get log entry stream
 
-                    StreamWriter logEntryStream = File.AppendText(strLogFilePath);
-
-                    // Make the log entry
-                    if (logEntryStream != null)
+                    using (StreamWriter logEntryStream = File.AppendText(strLogFilePath))
                     {
-                        logEntryStream.WriteLine(entry);
-                        logEntryStream.Close();
+                        // Make the log entry
+                        if (logEntryStream != null)
+                        {
+                            logEntryStream.WriteLine(entry);
+                            logEntryStream.Close();
+                        }
                     }
                 }
                 catch (Exception)
@@ -380,10 +382,8 @@ namespace BelraTec.GalsaZo
             string logsFolderPath = "";
             
             // Get logs folder path setting string
-            if (m_mapLogConfigs != null)
+            if (m_mapLogConfigs != null && m_mapLogConfigs.ContainsKey("LogsFolderPath"))
             {
-                // The indexer throws if the key is absent; GetLogsFolderPath is also called
-                // outside a try block from InitializeLogging.
                 logsFolderPath = m_mapLogConfigs["LogsFolderPath"];
             }
             else
@@ -444,7 +444,7 @@ namespace BelraTec.GalsaZo
             double logsRolloverDays = 7;
 
             // Get logs rollover days
-            if (m_mapLogConfigs != null)
+            if (m_mapLogConfigs != null && m_mapLogConfigs.ContainsKey("LogsRolloverDays"))
             {
                 string strLogRolloverDays = m_mapLogConfigs["LogsRolloverDays"];
                 double logRolloverDays = 0;
@@ -567,8 +567,6 @@ namespace BelraTec.GalsaZo
                     return;
                 }
 
-                Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
-
                 // Create logs folder
                 if (!Directory.Exists(m_strLogsFolderPath))
                 {
@@ -627,8 +625,6 @@ namespace BelraTec.GalsaZo
                 return "";
             }
 
-            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
-
             // Cleanup log files
             CleanupLogFiles(false);
 
@@ -636,7 +632,7 @@ namespace BelraTec.GalsaZo
             // The format is <prefix>_<version>_<date>.log
             string strDate, strLogFileName;
             DateTime dtm = DateTime.Now;
-            strDate = dtm.ToShortDateString();
+            strDate = dtm.ToString("d", s_logCulture);
             // Slashes from the short date are replaced so the date can be part of a file name,
             // giving a new file each day.
             strDate = strDate.Replace("/", "_");

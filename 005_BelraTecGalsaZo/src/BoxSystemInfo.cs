@@ -31,21 +31,24 @@ namespace BelraTec.GalsaZo
 
 			try
 			{
-				ManagementObjectSearcher os = new ManagementObjectSearcher("SELECT * FROM " + strTable);
-				// The heading is added before the query runs, so an invalid class name can still
-				// return just the heading.
-				strResult += "\r\n\r\n" + strTable + ":\r\n";
-				foreach (ManagementObject fos in os.Get())
+				using (ManagementObjectSearcher os = new ManagementObjectSearcher("SELECT * FROM " + strTable))
 				{
-					PropertyDataCollection pdc = fos.Properties;
-					foreach (PropertyData pd in pdc)
+					// The heading is added before the query runs, so an invalid class name can still
+					// return just the heading.
+					strResult += "\r\n\r\n" + strTable + ":\r\n";
+					using (ManagementObjectCollection results = os.Get())
+					foreach (ManagementObject fos in results)
 					{
-						// Array properties and empty values are skipped, leaving only single
-						// name=value lines.
-						if ((!pd.IsArray) && pd.Name!=null && pd.Value!=null && pd.Value.ToString()!="")
+						PropertyDataCollection pdc = fos.Properties;
+						foreach (PropertyData pd in pdc)
 						{
-							// Display the property name and value.
-							strResult += pd.Name.ToString() + "=" + pd.Value.ToString() + "\r\n";
+							// Array properties and empty values are skipped, leaving only single
+							// name=value lines.
+							if ((!pd.IsArray) && pd.Name!=null && pd.Value!=null && pd.Value.ToString()!="")
+							{
+								// Display the property name and value.
+								strResult += pd.Name.ToString() + "=" + pd.Value.ToString() + "\r\n";
+							}
 						}
 					}
 				}
@@ -72,7 +75,7 @@ namespace BelraTec.GalsaZo
 			try
 			{
 				// Any existing file is overwritten; every I/O failure is ignored.
-				StreamWriter w = File.CreateText(filePath);
+				using (StreamWriter w = File.CreateText(filePath))
 				if (w != null)
 				{
 					w.Write(GetSystemInfo());

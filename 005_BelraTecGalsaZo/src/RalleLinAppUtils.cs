@@ -167,11 +167,12 @@ namespace BelraTec.GalsaZo
             // if the hWnd exists then validate the process since someone else may own this hWnd
             uint wndProcessId;
             // A handle passed in is kept only if it still belongs to processID, because window
-            // handles can be reused by other processes.
+            // handles can be reused by other processes; a destroyed window (result 0) is looked up
+            // again.
             if (hWnd != IntPtr.Zero)
             {
                 uint result = GetWindowThreadProcessId(hWnd, out wndProcessId);
-                if (result != 0 && wndProcessId != processID)
+                if (result == 0 || wndProcessId != processID)
                 {
                     hWnd = IntPtr.Zero;
                 }
@@ -308,10 +309,12 @@ namespace BelraTec.GalsaZo
             {
                 try
                 {
-                    Process appProcess = new Process();
-                    ProcessStartInfo appStartInfo = new ProcessStartInfo(appFilePath);
-                    appProcess.StartInfo = appStartInfo;
-                    appProcess.Start();
+                    using (Process appProcess = new Process())
+                    {
+                        ProcessStartInfo appStartInfo = new ProcessStartInfo(appFilePath);
+                        appProcess.StartInfo = appStartInfo;
+                        appProcess.Start();
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -334,6 +337,7 @@ namespace BelraTec.GalsaZo
             String name = appName;
             Process[] processes = GetOtherInstances(name);
             foreach (Process instance in processes)
+            using (instance)
             {
                 // close it, or kill it if it does not close
                 if (IsInstanceOf(instance, name))

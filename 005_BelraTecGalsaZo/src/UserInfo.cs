@@ -554,7 +554,7 @@ namespace BelraTec.GalsaZo
                     catch (Exception)
                     {
                         doc = null;
-                        return;
+                        throw;
                     }
 
                     BoxUtilObj.MoveFile(tempXmlOut, xmlFilePath, true);
@@ -562,7 +562,8 @@ namespace BelraTec.GalsaZo
             }
             catch
             { 
-            
+                // A failed save reaches the caller
+                throw;
             }
         }
 
@@ -587,7 +588,7 @@ namespace BelraTec.GalsaZo
 
             string retString = originalString;
             
-            // always gets changed if it succeeds, otherwise fall back to the old encryption.
+            // always gets changed if it succeeds, otherwise nothing is stored.
             try
             {
 
@@ -601,29 +602,11 @@ namespace BelraTec.GalsaZo
                 BoxUtilObj.LogAndReportException(null, exp, "UserInfo::Encrypt: error using DPAPI: ", "", System.Reflection.Assembly.GetAssembly(typeof(UserInfo)), "", true);
             }
 
-            // Only if DPAPI failed, fall back to weak encryption for compatibility
+            // Only if DPAPI failed: the secret is not stored at all, as a fixed key would not protect
+            // it. Values saved with the old fixed-key encryption are still read by Decrypt.
             if (retString == originalString)
             {
-                try
-                {
-                    using (var des = new DESCryptoServiceProvider())
-                    using (var memoryStream = new MemoryStream())
-                    using (var cryptoStream = new CryptoStream(memoryStream, des.CreateEncryptor(desKey, desIV), CryptoStreamMode.Write))
-                    using (var streamWriter = new StreamWriter(cryptoStream))
-                    {
-                        // Encrypt the string
-                        streamWriter.Write(originalString);
-                        streamWriter.Flush();
-                        cryptoStream.FlushFinalBlock();
-                        streamWriter.Flush();
-
-                        retString = Convert.ToBase64String(memoryStream.GetBuffer(), 0, (int)memoryStream.Length);
-                    }
-                }
-                catch (Exception exp)
-                {
-                    BoxUtilObj.LogAndReportException(null, exp, "UserInfo::Encrypt. Direct DES error: ", "", System.Reflection.Assembly.GetAssembly(typeof(UserInfo)), "", true);
-                }
+                retString = string.Empty;
             }
             return retString;
         }

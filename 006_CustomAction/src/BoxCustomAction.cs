@@ -74,6 +74,9 @@ namespace CustomAction
                 {
                     MarkFileToDeleteOnReboot(f.FullName);
                 }
+                // The search lists a folder before the folders inside it, so they are recorded in
+                // reverse: the innermost first, each folder after its subfolders.
+                Array.Reverse(dirs);
                 foreach (DirectoryInfo d in dirs)
                 {
                     MarkFileToDeleteOnReboot(d.FullName);
@@ -217,7 +220,7 @@ namespace CustomAction
 
         private const int MOVEFILE_DELAY_UNTIL_REBOOT = 0x4;
 
-        [DllImport("kernel32.dll", EntryPoint = "MoveFileEx")]
+        [DllImport("kernel32.dll", EntryPoint = "MoveFileEx", CharSet = CharSet.Unicode)]
         static extern bool MoveFileEx(string lpExistingFileName, string lpNewFileName, int dwFlags);
         /// <summary>
         /// With a null target and MOVEFILE_DELAY_UNTIL_REBOOT, MoveFileEx does not delete anything

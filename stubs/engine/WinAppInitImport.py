@@ -230,7 +230,7 @@ def Login(login, password, ticket):
 
 def _signed_in(email, u, token):
     with _lock:
-        u["token"] = _call("EncryptAuthToken", email, token) or token
+        u["token"] = (_call("EncryptAuthToken", email, token) if "EncryptAuthToken" in _cb else token)
         u["device"] = _call("MachineUniqueIdentifier") or u.get("device", "")
         _state["users"][email], _state["current"], _state["last"] = u, email, email
         for folder in (_sync_folder(u), _user_folder(email, "ServerFiles"), _user_folder(email, "LocalTrash")):
@@ -256,7 +256,7 @@ def SetLegacyUser(login, token, root_path, settings):
         name = os.path.basename(root_path)
         u["root"], u["suffix"] = os.path.dirname(root_path), name[len(MY_BOX_FILES):] if name.startswith(MY_BOX_FILES) else ""
         if token:
-            u["token"], _state["current"] = _call("EncryptAuthToken", email, token) or token, email
+            u["token"], _state["current"] = (_call("EncryptAuthToken", email, token) if "EncryptAuthToken" in _cb else token), email
         for key, value in dict(settings).items():
             u["settings"].setdefault(str(key), str(value))
         _state["last"] = email

@@ -55,6 +55,34 @@ static uint16_t *ToUtf16(const char *str)
     return result;
 }
 
+/* UTF-16 -> malloc'ed UTF-8 (NULL for NULL) */
+static char *FromUtf16(const uint16_t *str)
+{
+    if (str == NULL)
+        return NULL;
+    size_t len = 0, n = 0;
+    while (str[len])
+        len++;
+    char *result = malloc(len * 3 + 1);
+    for (size_t i = 0; i < len; i++)
+    {
+        uint32_t c = str[i];
+        if (c >= 0xD800 && c < 0xDC00 && i + 1 < len && str[i + 1] >= 0xDC00 && str[i + 1] < 0xE000)
+            c = 0x10000 + ((c - 0xD800) << 10) + (str[++i] - 0xDC00);
+        if (c < 0x80)
+            result[n++] = (char)c;
+        else
+        {
+            int more = (c >= 0x10000) ? 3 : (c >= 0x800) ? 2 : 1;
+            result[n++] = (char)((more == 3 ? 0xF0 : more == 2 ? 0xE0 : 0xC0) | (c >> (6 * more)));
+            for (more--; more >= 0; more--)
+                result[n++] = (char)(0x80 | ((c >> (6 * more)) & 0x3F));
+        }
+    }
+    result[n] = 0;
+    return result;
+}
+
 /* ------------------------------------------------------------------ user32 */
 
 static pthread_mutex_t s_messagesLock = PTHREAD_MUTEX_INITIALIZER;
@@ -133,8 +161,8 @@ intptr_t SendMessageTimeout(intptr_t hWnd, unsigned int msg, uintptr_t wParam, i
 /* ------------------------------------------------------------------ kernel32 */
 
 /* Rename; a null target with MOVEFILE_DELAY_UNTIL_REBOOT appends the path to
-   $HOME/.mono/PendingFileRenameOperations, one path a line, for deletion at the next restart. */
-int MoveFileEx(const char *existingFileName, const char *newFileName, int flags)
+   $HOME/.mono/PendingFileRenameOperations, one path a line (UTF-8), for deletion at the next restart. */
+static int MoveFileUtf8(const char *existingFileName, const char *newFileName, int flags)
 {
     if (existingFileName == NULL || (newFileName == NULL && !(flags & MOVEFILE_DELAY_UNTIL_REBOOT)))
     {
@@ -160,6 +188,16 @@ int MoveFileEx(const char *existingFileName, const char *newFileName, int flags)
         return 0;
     }
     return rename(existingFileName, newFileName) == 0;
+}
+
+/* The paths arrive as UTF-16 (CharSet.Unicode). */
+int MoveFileEx(const uint16_t *existingFileName, const uint16_t *newFileName, int flags)
+{
+    char *existing = FromUtf16(existingFileName), *target = FromUtf16(newFileName);
+    int result = MoveFileUtf8(existing, target, flags);
+    free(existing);
+    free(target);
+    return result;
 }
 
 /* ------------------------------------------------------------------ psapi */

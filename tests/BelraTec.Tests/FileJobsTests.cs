@@ -95,6 +95,12 @@ namespace BelraTec.Tests
                     Field<Button>(dialog, "continueBtn").PerformClick();
                 }, () => OverlayShowsLocked(file));
 
+                // Moving the sync folder lets go of the locks a while; the file this user locked stays free to edit after.
+                FileLockUnlockManager manager = Field<FileLockUnlockManager>(form, "_fileLockManager");
+                manager.BeginTempUnlock();
+                manager.EndTempUnlock();
+                Assert.False(BoxUtilObj.IsFileLockedStrict(file));
+
                 // Lock info shows the lock's settings in the lock dialog; Continue there changes the lock to expire in one hour.
                 bool[] shown = null;
                 Run(() => MainUITests.Call(form, "GetLockInfo", file, IntPtr.Zero), dialog =>
@@ -131,6 +137,19 @@ namespace BelraTec.Tests
                 Assert.True(OverlayShowsLocked(file));
                 MainUITests.Call(form, "OnPyUnlockFile", file);
                 Assert.False(OverlayShowsLocked(file));
+
+                // Another user's lock on a file that is open elsewhere is retried after 15 s, unless the file is unlocked by then.
+                using (new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                {
+                    MainUITests.Call(form, "OnPyLockFile", file, 1, BoxUtilObj.GetRelativePath(file), 2, 2);
+                    MainUITests.Call(form, "OnPyUnlockFile", file);
+                }
+                for (int i = 0; i < 340; i++)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(50);
+                }
+                Assert.False(BoxUtilObj.IsFileLockedStrict(file));
             });
         }
 

@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml;
 using System.Xml.Serialization;
 using BelraTec.GalsaZo;
@@ -89,6 +91,34 @@ namespace BelraTec.Tests
             UserInfo loaded = new UserInfo(path, false);
             Assert.Equal("p4ss", loaded.Password);
             Assert.Equal(" (2)", loaded.UserInfoSuffix);
+        }
+
+        [Fact]
+        public void LoggerWritesFromItsLevelAndLeavesTheCallersCulture()
+        {
+            // A program whose logSettings name a folder and a level, and no rollover days
+            string module = "LogTest" + Guid.NewGuid().ToString("N");
+            string logs = Path.Combine(Path.GetTempPath(), module);
+            string config = BoxUtilObj.GetBoxAppConfigPath(module);
+            File.WriteAllText(config, "<configuration><appSettings/><logSettings><add key=\"LogsFolderPath\" value=\"" + logs +
+                "\"/><add key=\"LoggingLevel\" value=\"warning\"/></logSettings></configuration>");
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                BoxLogger logger = BoxLogger.Initialize(module);
+                logger.LogInfoEntry("below the level");
+                logger.LogWarningEntry("at the level");
+                Assert.Equal("de-DE", Thread.CurrentThread.CurrentCulture.Name);
+                string written = string.Concat(Directory.GetFiles(logs, "*.log").Select(File.ReadAllText));
+                Assert.Contains("at the level", written);
+                Assert.DoesNotContain("below the level", written);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+                File.Delete(config);
+            }
         }
 
         [Fact]

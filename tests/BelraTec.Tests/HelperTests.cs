@@ -142,14 +142,21 @@ namespace BelraTec.Tests
         [Fact]
         public void UncleanStopRaisesTheFlagsAndClosingMarksACleanStop()
         {
-            TestUser.Create();
+            string syncFolder = TestUser.Create();
             BoxUtilObj.SetBoxUserRegistryDWORD("RalleLin", string.Empty, "RalleLinHelperCleanShutdown", 0);
             BoxUtilObj.SetBoxUserRegistryDWORD("RalleLin", string.Empty, "FileMonitoringWasDown", 0);
             ManualResetEvent ended;
             MainFrm mainFrm = Start(out ended);
             Assert.Equal(1, Flag("FileMonitoringWasDown"));
             Assert.Equal(0, Flag("RalleLinHelperCleanShutdown"));
+            // A transactions file that cannot be written does not hold up the stop
+            string transactions = BoxUtilObj.GetSyncFolderTransactionsFilePathOfLastLoggedInUser(null);
+            File.Delete(transactions);
+            Directory.CreateDirectory(transactions);
+            File.WriteAllText(Path.Combine(syncFolder, "unwritten.txt"), "");
+            Thread.Sleep(2000);
             Stop(mainFrm, ended);
+            Directory.Delete(transactions);
             Assert.Equal(1, Flag("RalleLinHelperCleanShutdown"));
 
             BoxUtilObj.SetBoxUserRegistryDWORD("RalleLin", string.Empty, "FileMonitoringWasDown", 0);

@@ -38,6 +38,13 @@ namespace BelraTec.Tests
                 hWnd = new IntPtr(1);
                 RalleLinAppUtils.GetAppMainWindowHandle(app.Id, ref hWnd);
                 Assert.Equal(new IntPtr(app.Id), hWnd);
+
+                // so is the handle of a window that is gone
+                Process ended = Process.Start("/bin/true");
+                ended.WaitForExit();
+                hWnd = new IntPtr(ended.Id);
+                RalleLinAppUtils.GetAppMainWindowHandle(app.Id, ref hWnd);
+                Assert.Equal(new IntPtr(app.Id), hWnd);
             }
             finally
             {
