@@ -143,9 +143,12 @@ namespace BelraTec.MainUI
         public JContainer InvokePyMethod(string methodName, PyTuple @params)
         {
             // Serializes all calls through the single instance so only one thread drives the
-            // Python module at a time.
+            // Python module at a time. The callers hold the Python lock, and the call that holds
+            // this lock needs the Python lock to finish, so it is let go while waiting here.
+            IntPtr threadState = PythonEngine.BeginAllowThreads();
             lock (this)
             {
+                PythonEngine.EndAllowThreads(threadState);
                 if (PythonEngine.IsInitialized == false)
                 {
                     LogEntry(BoxLogger.LoggingLevels.Exception, "Python Engine was not initialized properly.");

@@ -173,6 +173,31 @@ namespace BelraTec.Tests
         }
 
         [Fact]
+        public void MenuRequestsAtTheSameTimeAllEnd()
+        {
+            LoggedIn((form, file) =>
+            {
+                // Explorer's menu (and the update check) reach the engine from several threads at once.
+                Type methods = typeof(BelraTecForm).Assembly.GetType("BelraTec.MainUI.BoxPyMethods");
+                object current = methods.GetProperty("Current").GetValue(null);
+                Thread lockInfo = new Thread(() =>
+                {
+                    for (int i = 0; i < 200; i++)
+                        methods.GetMethod("GetLockInfo").Invoke(current, new object[] { file, null, null, null, null, null, null });
+                });
+                Thread shareLink = new Thread(() =>
+                {
+                    for (int i = 0; i < 200; i++)
+                        methods.GetMethod("GetShareLink").Invoke(current, new object[] { file, null, null });
+                });
+                lockInfo.IsBackground = shareLink.IsBackground = true;
+                lockInfo.Start();
+                shareLink.Start();
+                Assert.True(lockInfo.Join(60000) && shareLink.Join(60000));
+            });
+        }
+
+        [Fact]
         public void UploadPutsAFileFromOutsideOnTheServer()
         {
             LoggedIn((form, file) =>
