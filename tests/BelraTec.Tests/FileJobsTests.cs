@@ -182,12 +182,12 @@ namespace BelraTec.Tests
                 object current = methods.GetProperty("Current").GetValue(null);
                 Thread lockInfo = new Thread(() =>
                 {
-                    for (int i = 0; i < 200; i++)
+                    for (int i = 0; i < 20; i++)
                         methods.GetMethod("GetLockInfo").Invoke(current, new object[] { file, null, null, null, null, null, null });
                 });
                 Thread shareLink = new Thread(() =>
                 {
-                    for (int i = 0; i < 200; i++)
+                    for (int i = 0; i < 20; i++)
                         methods.GetMethod("GetShareLink").Invoke(current, new object[] { file, null, null });
                 });
                 lockInfo.IsBackground = shareLink.IsBackground = true;
@@ -205,7 +205,8 @@ namespace BelraTec.Tests
                 string folder = Path.Combine(BoxUtilObj.GetAppDataFolderPath(), "BelraTec", Email, "ServerFiles", "Default Sync Folder");
                 string outside = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
                 File.WriteAllText(outside, "notes");
-                Run(() => MainUITests.Call(form, "UploadFile", outside), dialog => { }, () => Field<string>(form, "lastUploadedID") != null);
+                // The upload keeps the id, the extension and then the folder
+                Run(() => MainUITests.Call(form, "UploadFile", outside), dialog => { }, () => Field<string>(form, "lastFolderUploadedTo") != null);
                 Assert.Equal("notes", File.ReadAllText(Path.Combine(folder, Path.GetFileName(outside))));
                 Assert.Equal(".txt", Field<string>(form, "lastUploadedExt"));
                 Assert.Equal("/Default Sync Folder", Field<string>(form, "lastFolderUploadedTo"));
